@@ -1206,7 +1206,7 @@ namespace EMLConverter
         {
             try
             {
-                System.Diagnostics.Process.Start(ConstantsDll.BUYURL);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(ConstantsDll.BUYURL) { UseShellExecute = true });
 
             }
             catch(Exception es)
@@ -1234,7 +1234,7 @@ namespace EMLConverter
         {
             try
             {
-                System.Diagnostics.Process.Start(ConstantsDll.HELPURL);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(ConstantsDll.HELPURL) { UseShellExecute = true });
             }
             catch(Exception es)
             {
@@ -1816,7 +1816,7 @@ namespace EMLConverter
                 {
                     string strDestViewFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                     strDestViewFolderPath = strDestViewFolderPath + ConstantsDll.ThreeNine + ConstantsDll.FourZero + ConstantsDll.ThreeNine + ConstantsDll.PRODUCTNAMEDIR + ConstantsDll.ThreeNine + ConstantsDll.FiveSix;
-                    System.Diagnostics.Process.Start(strDestViewFolderPath);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(strDestViewFolderPath) { UseShellExecute = true });
                 }
             }
             catch(Exception es)
@@ -1831,7 +1831,7 @@ namespace EMLConverter
         {
             try
             {
-                System.Diagnostics.Process.Start(ConstantsDll.SUPPORTURL);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(ConstantsDll.SUPPORTURL) { UseShellExecute = true });
 
             }
             catch(Exception es)
@@ -2524,7 +2524,7 @@ namespace EMLConverter
                     strDestViewFolderPath = strDestViewFolderPath + ConstantsDll.ThreeNine + ConstantsDll.FourZero + ConstantsDll.ThreeNine + ConstantsDll.PRODUCTNAMEDIR + ConstantsDll.ThreeNine + ConstantsDll.FiveSix;
                     try
                     {
-                        System.Diagnostics.Process.Start(strDestViewFolderPath);
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(strDestViewFolderPath) { UseShellExecute = true });
 
                     }
                     catch (Exception es)
@@ -2537,7 +2537,7 @@ namespace EMLConverter
                 // Type 10 writes to an IMAP server, so there is no local folder to open.
                 if (iExportType != 10)
                 {
-                    System.Diagnostics.Process.Start(strDestFilePathForDisplay);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(strDestFilePathForDisplay) { UseShellExecute = true });
                 }
             }
             catch(Exception es)
@@ -2595,7 +2595,7 @@ namespace EMLConverter
                     strDestViewFolderPath = strDestViewFolderPath + ConstantsDll.ThreeNine + ConstantsDll.FourZero + ConstantsDll.ThreeNine + ConstantsDll.PRODUCTNAMEDIR + ConstantsDll.ThreeNine + ConstantsDll.FiveSix;
                     try
                     {
-                        System.Diagnostics.Process.Start(strDestViewFolderPath);
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(strDestViewFolderPath) { UseShellExecute = true });
 
                     }
                     catch (Exception es)
@@ -2607,7 +2607,7 @@ namespace EMLConverter
 
                 if (iExportType != 10)
                 {
-                    System.Diagnostics.Process.Start(strDestFilePathForDisplay);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(strDestFilePathForDisplay) { UseShellExecute = true });
                     System.Diagnostics.Process.Start("open", strDestFilePathTab3);
                 }
             }
