@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace EMLConverter
+{
+    /// <summary>
+    /// The converters that write mail stores: MBOX (8), Thunderbird (9) and PST (0).
+    /// </summary>
+    public partial class Class1
+    {
+        // The mbox writer of the last Thunderbird folder: the worker drops it without closing it,
+        // so Eight closes it when it opens the next folder's.
+        private Aspose.Email.Storage.Mbox.MboxrdStorageWriter tbLastWriter;
+
+        /// <summary>
+        /// MBOX, a file item: opens strDestPath/&lt;file name&gt;.mbox (made unique) and its writer.
+        /// FL is the destination, FT the mbox file. 0 ok, 1 failed.
+        /// </summary>
+        public int Five(string itemName, string strDestPath, ref string FL, ref string FT, ref FileStream debug, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer)
+        {
+            return OpenMbox(strDestPath, Path.GetFileNameWithoutExtension(itemName), ref FL, ref FT, ref debug, ref writer, "C1.Five");
+        }
+
+        /// <summary>
+        /// MBOX, a folder item: opens &lt;folder name&gt;.mbox (made unique) inside strDestPath, the
+        /// item's own folder. A folder without messages gets no mbox. 0 ok, 1 failed.
+        /// </summary>
+        public int Seven(string itemName, string strDestPath, ref string FL, ref string FT, ref FileStream debug, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer, List<int> TotFilesPerFolderCountList, int indexRef)
+        {
+            if (TotFilesPerFolderCountList != null && indexRef >= 0 && indexRef < TotFilesPerFolderCountList.Count && TotFilesPerFolderCountList[indexRef] <= 0)
+            {
+                FL = strDestPath;
+                return 0;
+            }
+            return OpenMbox(strDestPath, Path.GetFileName(itemName.TrimEnd('/')), ref FL, ref FT, ref debug, ref writer, "C1.Seven");
+        }
+
+        /// <summary>
+        /// Opens a new mbox file and its writer, which owns the stream: debug stays null, since the
+        /// worker closes debug before it disposes the writer.
+        /// </summary>
+        private int OpenMbox(string strDestPath, string strName, ref string FL, ref string FT, ref FileStream debug, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer, string strWhere)
+        {
+            FileStream fs = null;
+            try
+            {
+                Directory.CreateDirectory(strDestPath);
+                string strMbox = GetUniqueFilePath(strDestPath, ToSafeName(strName), ".mbox");
+                fs = new FileStream(strMbox, FileMode.CreateNew, FileAccess.Write);
+                writer = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(fs, false);
+                debug = null;
+                FL = strDestPath;
+                FT = strMbox;
+                return 0;
+            }
+            catch (Exception es)
+            {
+                if (fs != null)
+                {
+                    fs.Dispose();
+                }
+                writer = null;
+                string strError = string.Format("{0} exception caught", es);
+                Log.WriteErrorLog(" " + strError + " in " + strWhere);
+                return 1;
+            }
+        }
+
+        /// <summary>
+        /// Thunderbird, a folder item: opens its mbox at its place in the .sbd tree below
+        /// TBProfilePath ("in/sub" -> in.sbd/sub), making the parents' empty mbox files and .sbd
+        /// folders as Thunderbird lays them out. 0 ok, 1 failed, 2 no profile path.
+        /// </summary>
+        public int Eight(int flag12, string strDestPath, string TBProfilePath, List<string> inputListFinRoot, int indexRef, string itemName, ref FileStream debug2, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter TBWriter)
+        {
+            if (flag12 == 1 || string.IsNullOrEmpty(TBProfilePath))
+            {
+                return 2;
+            }
+            try
+            {
+                if (tbLastWriter != null)
+                {
+                    tbLastWriter.Dispose();
+                    tbLastWriter = null;
+                }
+                string[] names = itemName.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+                if (names.Length == 0 || !Directory.Exists(TBProfilePath))
+                {
+                    return 1;
+                }
+                string strDir = TBProfilePath;
+                for (int i = 0; i < names.Length - 1; i++)
+                {
+                    string strParent = Path.Combine(strDir, ToSafeName(names[i]));
+                    if (!File.Exists(strParent))
+                    {
+                        new FileStream(strParent, FileMode.OpenOrCreate, FileAccess.Write).Dispose();
+                    }
+                    strDir = strParent + ConstantsDll.FiveNine;
+                    Directory.CreateDirectory(strDir);
+                }
+                debug2 = new FileStream(Path.Combine(strDir, ToSafeName(names[names.Length - 1])), FileMode.Append, FileAccess.Write);
+                TBWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(debug2, false);
+                tbLastWriter = TBWriter;
+                return 0;
+            }
+            catch (Exception es)
+            {
+                if (debug2 != null)
+                {
+                    debug2.Dispose();
+                    debug2 = null;
+                }
+                TBWriter = null;
+                string strError = string.Format("{0} exception caught", es);
+                Log.WriteErrorLog(" " + strError + " in C1.Eight");
+                return 1;
+            }
+        }
+
+        /// <summary>
+        /// Thunderbird: appends the message to its folder's mbox (TBWriter), or to the root mbox
+        /// (writer) for a file item. 0 written, 1 failed.
+        /// </summary>
+        public int Fifteen(int isDir, Aspose.Email.MailMessage message, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter TBWriter, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer)
+        {
+            try
+            {
+                Aspose.Email.Storage.Mbox.MboxrdStorageWriter target = isDir == 1 ? TBWriter : writer;
+                if (target == null || message == null)
+                {
+                    return 1;
+                }
+                target.WriteMessage(message);
+                return 0;
+            }
+            catch (Exception es)
+            {
+                string strError = string.Format("{0} exception caught", es);
+                Log.WriteErrorLog(" " + strError + " in C1.Fifteen");
+                return 1;
+            }
+        }
+
+        /// <summary>
+        /// PST, a folder item: walks from folderInfo (the root) down the item's path ("in/sub" ->
+        /// in, then sub), reusing the folders that exist and adding the others; folderInfo ends on
+        /// the deepest. 0 ok, 1 when it cannot.
+        /// </summary>
+        public int Nine(string itemName, ref Aspose.Email.Storage.Pst.FolderInfo folderInfo)
+        {
+            try
+            {
+                string[] names = (itemName ?? "").Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+                if (folderInfo == null || names.Length == 0)
+                {
+                    return 1;
+                }
+                Aspose.Email.Storage.Pst.FolderInfo folder = folderInfo;
+                foreach (string strName in names)
+                {
+                    Aspose.Email.Storage.Pst.FolderInfo sub = folder.GetSubFolder(strName, true);
+                    folder = sub != null ? sub : folder.AddSubFolder(strName);
+                }
+                folderInfo = folder;
+                return 0;
+            }
+            catch (Exception es)
+            {
+                string strError = string.Format("{0} exception caught", es);
+                Log.WriteErrorLog(" " + strError + " in C1.Nine");
+                return 1;
+            }
+        }
+    }
+}
