@@ -6,8 +6,9 @@ namespace EMLConverter
 {
     /// <summary>
     /// A checkbox per node. A click sets the node and all its descendants to the new state (2 on,
-    /// 1 off), then each ancestor becomes on when all its children are on, off when all are off,
-    /// and mixed (3) otherwise.
+    /// 1 off), then each ancestor becomes on when all its children are on, off when all are off and
+    /// it has no files of its own, and mixed (3) otherwise: GetSelectedItems takes the files of a
+    /// mixed folder.
     /// </summary>
     public class Tab2TableDelegate : NSOutlineViewDelegate
     {
@@ -75,7 +76,7 @@ namespace EMLConverter
             }
             bool allOn = node.leaf.TrueForAll(n => n.State == 2);
             bool allOff = node.leaf.TrueForAll(n => n.State == 1);
-            node.State = allOn ? 2 : (allOff ? 1 : 3);
+            node.State = allOn ? 2 : (allOff && node.fileCount == 0 ? 1 : 3);
         }
     }
 }

@@ -3176,7 +3176,7 @@ namespace EMLConverter
                                         itemName = itemName.Replace(ConstantsDll.FiveEight, ConstantsDll.SixNine);
                                         itemName = itemName.Replace(ConstantsDll.ThreeNine, ConstantsDll.FiveEight);
                                     }
-                                    strDestFilePathOrginal = inputListFolder[indexRef];
+                                    strDestFilePathOrginal = itemName;
                                 }
                                 else
                                 {
