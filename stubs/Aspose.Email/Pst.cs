@@ -23,7 +23,7 @@ namespace Aspose.Email.Storage.Pst
         Unicode
     }
 
-    public class PersonalStorage : IDisposable
+    public class PersonalStorage
     {
         private readonly string path;
         internal string DisplayName = "";
@@ -45,10 +45,6 @@ namespace Aspose.Email.Storage.Pst
 
         public FolderInfo RootFolder { get; }
         public PersonalStorageStore Store { get; }
-
-        public void Dispose()
-        {
-        }
 
         internal void Save()
         {

@@ -60,11 +60,6 @@ namespace MailBee.ImapMail
             return true;
         }
 
-        public bool IsConnected
-        {
-            get { return client.IsConnected; }
-        }
-
         public bool IsLoggedIn
         {
             get { return client.IsConnected && client.IsAuthenticated; }

@@ -69,7 +69,7 @@ namespace EMLConverter.Tests
                 Assert.Contains("Activation failed", output);
                 Assert.Contains("DISMISS ActivateLicDlg", output);
                 Assert.Contains("(Demo Version)", output);
-                Assert.False(File.Exists(Path.Combine(app.Home, ".config", "EMLConverterReport", "lic.dat")) && File.ReadAllLines(Path.Combine(app.Home, ".config", "EMLConverterReport", "lic.dat"))[0] != "1");
+                Assert.False(File.Exists(Path.Combine(app.Home, ".config", "EMLConverterReport", "lic.dat")));
             }
         }
 
