@@ -483,9 +483,11 @@ namespace AppKit
             Host.Init();
         }
 
-        /// <summary>Loads the main storyboard and runs the command loop; it does not return.</summary>
+        /// <summary>Puts the program's folder, with the desktop opener stand-in, first on PATH; loads the main
+        /// storyboard and runs the command loop; it does not return.</summary>
         public static void Main(string[] args)
         {
+            Environment.SetEnvironmentVariable("PATH", AppContext.BaseDirectory + System.IO.Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             Init();
             Host.Run();
         }

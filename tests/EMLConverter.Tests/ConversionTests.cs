@@ -50,6 +50,22 @@ namespace EMLConverter.Tests
         }
 
         [Fact]
+        public void TheDesktopOpenerGetsTheButtonAddressTheReportAndTheResultFolder()
+        {
+            using (var app = new AppRunner())
+            {
+                string output = app.Run("click Get Support", "click Tab1AddFolder", app.Samples(), "click NextButton", "wait NextButton", "click NextButton",
+                    "choose PopupExportType TXT", "click NextButton", "wait", "1000", "", "click StopButton", "quit", "1001").Replace("\r", "");
+                string report = Path.Combine(app.Desktop, "EMLConverter", "EMLConverterReport");
+
+                Assert.Contains("OPEN-URL " + ConstantsDll.SUPPORTURL + "\n", output);
+                Assert.Equal(2, output.Split("OPEN-FILE " + Path.Combine(report, "SavingLog.txt") + "\n").Length - 1);
+                Assert.Contains("OPEN-FILE " + app.Output() + "\n", output);
+                Assert.False(File.Exists(Path.Combine(report, "ErrorLog.txt")));
+            }
+        }
+
+        [Fact]
         public void EmlxHoldsTheByteCountTheMessageAndThePlist()
         {
             using (var app = new AppRunner())

@@ -54,6 +54,24 @@ namespace EMLConverter.Tests
         }
 
         [Fact]
+        public void Tab2ExpandShowsADeeperFolderThatCanBeLeftOut()
+        {
+            using (var app = new AppRunner())
+            {
+                string dir = app.Samples();
+                app.Eml(Path.Combine(dir, "sub", "deeper"), "d.eml", "Deeper");
+                string output = app.Run("click Tab1AddFolder", dir, "click NextButton", "wait NextButton", "expand Tab2OutlineView 2", "toggle Tab2OutlineView 3",
+                    "show Tab2OutlineView", "click NextButton", "choose PopupExportType EML", "click NextButton", "wait", "1001", "", "quit", "1001");
+
+                Assert.Contains("  2:     [-] sub (1)", output);
+                Assert.Contains("  3:       [ ] deeper (1)", output);
+                string result = app.Output();
+                Assert.Single(Directory.GetFiles(Path.Combine(result, "in", "sub")));
+                Assert.False(Directory.Exists(Path.Combine(result, "in", "sub", "deeper")));
+            }
+        }
+
+        [Fact]
         public void Tab2AlertsForNothingCheckedAndNoEmlAndBackClearsTheTree()
         {
             using (var app = new AppRunner())
