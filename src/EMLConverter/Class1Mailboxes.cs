@@ -9,10 +9,6 @@ namespace EMLConverter
     /// </summary>
     public partial class Class1
     {
-        // The mbox writer of the last Thunderbird folder: the worker drops it without closing it,
-        // so Eight closes it when it opens the next folder's.
-        private Aspose.Email.Storage.Mbox.MboxrdStorageWriter tbLastWriter;
-
         /// <summary>
         /// MBOX, a file item: opens strDestPath/&lt;file name&gt;.mbox (made unique) and its writer.
         /// FL is the destination, FT the mbox file. 0 ok, 1 failed.
@@ -80,11 +76,6 @@ namespace EMLConverter
             }
             try
             {
-                if (tbLastWriter != null)
-                {
-                    tbLastWriter.Dispose();
-                    tbLastWriter = null;
-                }
                 string[] names = itemName.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
                 if (names.Length == 0 || !Directory.Exists(TBProfilePath))
                 {
@@ -103,7 +94,6 @@ namespace EMLConverter
                 }
                 debug2 = new FileStream(Path.Combine(strDir, ToSafeName(names[names.Length - 1])), FileMode.Append, FileAccess.Write);
                 TBWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(debug2, false);
-                tbLastWriter = TBWriter;
                 return 0;
             }
             catch (Exception es)

@@ -2852,6 +2852,7 @@ namespace EMLConverter
                 Aspose.Email.Storage.Pst.FolderInfo folderInfo = null;
                 Aspose.Email.Storage.Pst.FolderInfo rootfolderInfo = null;
                 Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer = null;
+                Aspose.Email.Storage.Pst.PersonalStorage pst = null;
                 Aspose.Email.Storage.Mbox.MboxrdStorageWriter Tab1Writer = null;
                 System.IO.FileStream debug = null;
                 int indexRef;
@@ -2876,7 +2877,7 @@ namespace EMLConverter
                         }
 
                         // Initialize Personal Storage Table (PST)
-                        Aspose.Email.Storage.Pst.PersonalStorage pst = Aspose.Email.Storage.Pst.PersonalStorage.Create(strPstFileName, Aspose.Email.Storage.Pst.FileFormatVersion.Unicode);
+                        pst = Aspose.Email.Storage.Pst.PersonalStorage.Create(strPstFileName, Aspose.Email.Storage.Pst.FileFormatVersion.Unicode);
                         // Get the folder information
                         folderInfo = pst.RootFolder;
                         rootfolderInfo = folderInfo;
@@ -3075,9 +3076,15 @@ namespace EMLConverter
                     Tab4FolderCountStatusUpdateStr = iCurFoldersCount + ConstantsDll.ThreeNine + iTotFoldersCount;
                     Tab4FilesCountStatusUpdateStr = iCurMsgFilesCount + ConstantsDll.ThreeNine + iTotMsgFilesCount;
                     // Inserting at indexRef keeps this list aligned with inputListFin. indexRef
-                    // must be advanced exactly once for each item that reaches the end of the
-                    // loop.
+                    // must be advanced exactly once for each item, also for one that is skipped.
                     ExportedStatusList.Insert(indexRef, "in progress");
+                    // Per-item counters restart here. The three inserts add this item's slot at
+                    // indexRef in each parallel list.
+                    iCurMsgFilesinFolderCount = 0;
+                    iCurConvertedMsgFilesPerFolder = 0;
+                    CurConvertedFilesPerFolderCountList.Insert(indexRef, iCurConvertedMsgFilesPerFolder);
+                    FailedFilesPerFolderCountList.Insert(indexRef, 0);
+                    FailedFilesNamesPerFolderList.Insert(indexRef, "");
 
 
                     try
@@ -3121,8 +3128,9 @@ namespace EMLConverter
                         {
                             string strError = string.Format("{0} exception caught", es);
                             Log.WriteErrorLog(" " + strError + " in VC.Thread04");
-                            // An unreadable folder is skipped without advancing indexRef, so later
-                            // items use the index meant for this one.
+                            // An unreadable folder is skipped. indexRef still moves on to the next
+                            // item's index.
+                            indexRef = indexRef + 1;
                             continue;
                         }
 
@@ -3131,6 +3139,7 @@ namespace EMLConverter
                             int tempexp = Constants.class1Obj.Nine(itemName, ref folderInfo);
                             if (tempexp == 1)
                             {
+                                indexRef = indexRef + 1;
                                 continue;
                             }
                         }
@@ -3142,23 +3151,19 @@ namespace EMLConverter
                                 if (iThunderbirdRet == 1)
                                 {
                                     BeginInvokeOnMainThread(() => { MboxErrorAlert(); });
-                                    // These skips advance both indexRef and the display count
-                                    // themselves, because the shared increment at the end of the
-                                    // loop body is bypassed.
+                                    // These skips advance indexRef themselves, because the
+                                    // shared increment at the end of the loop body is bypassed.
                                     indexRef = indexRef + 1;
-                                    iFileCountForDispaly = iFileCountForDispaly + 1;
                                     continue;
                                 }
                                 else if (iThunderbirdRet == 2)
                                 {
                                     indexRef = indexRef + 1;
-                                    iFileCountForDispaly = iFileCountForDispaly + 1;
                                     continue;
                                 }
                                 else if (iThunderbirdRet == 3)
                                 {
                                     indexRef = indexRef + 1;
-                                    iFileCountForDispaly = iFileCountForDispaly + 1;
                                     continue;
                                 }
                             }
@@ -3231,6 +3236,7 @@ namespace EMLConverter
                             if (Constants.class1Obj.Seven(itemName, strDestFilePath, ref FL, ref FT, ref debug, ref Tab1Writer, TotFilesPerFolderCountList, indexRef) == 1)
                             {
                                 BeginInvokeOnMainThread(() => { MboxErrorAlert(); });
+                                indexRef = indexRef + 1;
                                 continue;
                             }
                         }
@@ -3288,6 +3294,7 @@ namespace EMLConverter
                             {
                                 string strError = string.Format("{0} exception caught", es);
                                 Log.WriteErrorLog(" " + strError + " in VC.Thread12");
+                                indexRef = indexRef + 1;
                                 continue;
                             }
                         }
@@ -3309,6 +3316,7 @@ namespace EMLConverter
                             {
 
                                 BeginInvokeOnMainThread(() => { MboxErrorAlert(); });
+                                indexRef = indexRef + 1;
                                 continue;
                             }
                         }
@@ -3331,13 +3339,6 @@ namespace EMLConverter
                             }
                         }
                     }
-                    // Per-item counters restart here. The three inserts add this item's slot at
-                    // indexRef in each parallel list.
-                    iCurMsgFilesinFolderCount = 0;
-                    iCurConvertedMsgFilesPerFolder = 0;
-                    CurConvertedFilesPerFolderCountList.Insert(indexRef, iCurConvertedMsgFilesPerFolder);
-                    FailedFilesPerFolderCountList.Insert(indexRef, 0);
-                    FailedFilesNamesPerFolderList.Insert(indexRef, "");
                     int iBuggFixInt = 0;
                     // A folder listed with 0 files would divide by zero, so it is treated as 1.
                     // For example, a share of 15 over 3 files adds 5 per file.
@@ -3822,6 +3823,10 @@ namespace EMLConverter
                             }
                         }
                     }
+                    if (TBProfileMailStorageWriter != null)
+                    {
+                        TBProfileMailStorageWriter.Dispose();
+                    }
                 }
 
                 // Closes whatever is left open if the loop ended early through StopFlag or the
@@ -3850,6 +3855,15 @@ namespace EMLConverter
                             Tab1Writer.Dispose();
                         }
                     }
+                }
+                // The PST store and the Thunderbird root mbox are open for the whole run.
+                if (pst != null)
+                {
+                    pst.Dispose();
+                }
+                if (writer != null)
+                {
+                    writer.Dispose();
                 }
 
                 Log.WriteLog(ConstantsDll.TwelveThree + MainStrDestFolder);
@@ -3891,6 +3905,7 @@ namespace EMLConverter
             {
                 string strError = string.Format("{0} exception caught", es);
                 Log.WriteErrorLog(" " + strError + " in VC.Thread78");
+                BeginInvokeOnMainThread(() => { OnExportCompleteInCaseOfError(); });
             }
         }
 
@@ -4052,11 +4067,9 @@ namespace EMLConverter
                         {
                             Log.WriteErrorLog("Null reference for " + bikNoEnding + " in VC.FillDataForTab2-4 func");
                         }
-                        nodeTree.NodeList.Add(n);
-
-                        // The tree is refreshed after each top-level input so the outline fills in
-                        // while the scan runs.
-                        BeginInvokeOnMainThread(() => { RefreshTab2(); });
+                        // The node is added and the tree refreshed on the main thread after each
+                        // top-level input, so the outline fills in while the scan runs.
+                        BeginInvokeOnMainThread(() => { nodeTree.NodeList.Add(n); RefreshTab2(); });
                     }
                     else //For File
                     {
@@ -4078,9 +4091,7 @@ namespace EMLConverter
                         iTotMsgFilesCount = iTotMsgFilesCount + 1;
                         n.State = 2;
                         n.Parent = nodeTree;
-                        nodeTree.NodeList.Add(n);
-
-                        BeginInvokeOnMainThread(() => { RefreshTab2(); });
+                        BeginInvokeOnMainThread(() => { nodeTree.NodeList.Add(n); RefreshTab2(); });
                     }
                 }
                 if (iTotMsgFilesCount <= 0)

@@ -1,7 +1,6 @@
 // Plain stand-in for the members of the paid mail library's PST store (namespace
 // Aspose.Email.Storage.Pst) that the program calls. No available package writes real PST files, so
-// this store writes a plain text file, rewritten whole after every change (the program never
-// disposes the store):
+// this store writes a plain text file, rewritten whole after every change, so no file stays open:
 //
 //   PST-STAND-IN 1
 //   Store: <display name>
@@ -23,7 +22,7 @@ namespace Aspose.Email.Storage.Pst
         Unicode
     }
 
-    public class PersonalStorage
+    public class PersonalStorage : IDisposable
     {
         private readonly string path;
         internal string DisplayName = "";
@@ -45,6 +44,11 @@ namespace Aspose.Email.Storage.Pst
 
         public FolderInfo RootFolder { get; }
         public PersonalStorageStore Store { get; }
+
+        /// <summary>Nothing to release: each change is already written and closed.</summary>
+        public void Dispose()
+        {
+        }
 
         internal void Save()
         {

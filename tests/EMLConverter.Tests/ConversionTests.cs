@@ -284,6 +284,18 @@ namespace EMLConverter.Tests
                 Assert.True(File.Exists(sbd.Substring(0, sbd.Length - 4)));
                 Assert.Equal(3, CountMbox(Path.Combine(sbd, "in")));
                 Assert.Equal(1, CountMbox(Path.Combine(sbd, "in.sbd", "sub")));
+
+                // x/a.sbd and x/a's subfolder b need the same place, so one of them gets no mbox:
+                // it is reported and left out, and the folders after it are still converted.
+                string x = Path.Combine(app.Home, "x");
+                app.Eml(Path.Combine(x, "a", "b"), "b.eml", "B");
+                app.Eml(Path.Combine(x, "a.sbd"), "s.eml", "S");
+                app.Eml(Path.Combine(app.Home, "y"), "y.eml", "Y");
+                output = app.Run("click Tab1AddFolder", x + "|" + Path.Combine(app.Home, "y"), "click NextButton", "wait NextButton", "click NextButton",
+                    "choose PopupExportType Thunderbird", "click NextButton", "wait", "", "wait", "1001", "", "quit", "1001");
+                Assert.Contains("Error in creating mbox file.", output);
+                Assert.Contains(ConstantsDll.ThirteenSeven, output);
+                Assert.Equal(1, CountMbox(Directory.GetFiles(local, "y", SearchOption.AllDirectories).Single()));
             }
         }
 
