@@ -89,6 +89,7 @@ namespace MacMBoxExport
 				FolderInfo root = null;
 
 				MboxrdStorageWriter mbx = null;
+				PersonalStorage pstCurrent = null;
 
 				if (iExportType == 0)
 				{
@@ -101,7 +102,6 @@ namespace MacMBoxExport
 						PSTFile = strDestFilePath + "/" + strDateTimeString + "_TalsaTix_" + iPSTCount.ToString() + ".pst";
 						iPSTCount++;
 					}
-					PersonalStorage pstCurrent;
 					try
 					{
 						pstCurrent = PersonalStorage.Create(PSTFile, FileFormatVersion.Unicode);
@@ -389,6 +389,10 @@ namespace MacMBoxExport
 					Tab4FolderCountStatusUpdateStr=iCurFoldersCount.ToString()+"/"+iTotFoldersCount.ToString();
 					Tab4FilesCountStatusUpdateStr=iCurMsgFilesCount.ToString()+"/"+iTotMsgFilesCount.ToString();
 					ExportedStatusList.Insert(iMboxCountID,"in progress");
+					iCurMsgFilesinFolderCount = 0;
+					iCurConvertedMsgFilesPerFolder = 0;
+					CurConvertedFilesPerFolderCountList.Insert(iMboxCountID,iCurConvertedMsgFilesPerFolder);
+					FailedFilesPerFolderCountList.Insert(iMboxCountID,0);
 					try
 					{
 						BeginInvokeOnMainThread(() =>
@@ -425,6 +429,7 @@ namespace MacMBoxExport
 						{
 							string sErrMsgX = string.Format("{0} exception caught", e);
 							Log.WriteErrorLog(" "+sErrMsgX+" in VC.Thread04");
+							iMboxCountID++;
 							continue;
 						}
 
@@ -481,6 +486,7 @@ namespace MacMBoxExport
 							{
 								string sErrMsgX = string.Format("{0} exception caught", e);
 								Log.WriteErrorLog(" "+sErrMsgX+" in VC.Thread05");
+								iMboxCountID++;
 								continue;
 							}
 						}
@@ -717,6 +723,7 @@ namespace MacMBoxExport
 									{
 										MboxErrorAlert();
 									});
+									iMboxCountID++;
 									continue;
 
 								}
@@ -811,6 +818,7 @@ namespace MacMBoxExport
 							{
 								string sErrMsgX = string.Format("{0} exception caught", e);
 								Log.WriteErrorLog(" "+sErrMsgX+" in VC.Thread12");
+								iMboxCountID++;
 								continue;
 							}
 						}
@@ -976,6 +984,7 @@ namespace MacMBoxExport
 										{
 											MboxErrorAlert();
 										});
+										iMboxCountID++;
 										continue;
 
 									}
@@ -996,11 +1005,6 @@ namespace MacMBoxExport
 						}
 					}
 
-					iCurMsgFilesinFolderCount = 0;
-					iCurConvertedMsgFilesPerFolder = 0;
-
-					CurConvertedFilesPerFolderCountList.Insert(iMboxCountID,iCurConvertedMsgFilesPerFolder);
-
 					int tmpCountUsed = 0;
 					if (TotFilesPerFolderCountList[iMboxCountID]<=0)
 					{
@@ -1012,8 +1016,6 @@ namespace MacMBoxExport
 					}
 
 					IntermediateProgressValue = (ProgressValue / tmpCountUsed);
-
-					FailedFilesPerFolderCountList.Insert(iMboxCountID,0);
 
 					foreach (string strCurMsgFileName in msgFilesInit)
 					{
@@ -1151,7 +1153,7 @@ namespace MacMBoxExport
 											try
 											{
 												if(is_size_less_flag){
-													imapClient.AppendMessages(strDestFilePath, (IEnumerable<MailMessage>)eml);
+													imapClient.AppendMessages(strDestFilePath, new MailMessage[] { eml });
 													iTotConvertedMsgFiles++;
 													iCurConvertedMsgFilesPerFolder++;
 												}
@@ -2853,7 +2855,10 @@ namespace MacMBoxExport
 
 											try
 											{
-												Directory.Delete(pdfFileName, true);
+												if (Directory.Exists(pdfFileName))
+												{
+													Directory.Delete(pdfFileName, true);
+												}
 												if (File.Exists(pdfFileNameStrX))
 												{
 													File.Delete(pdfFileNameStrX);
@@ -2871,6 +2876,7 @@ namespace MacMBoxExport
 												docprint.Save(streamTmp);
 												docprint.Close();
 												streamTmp.Close();
+												streamprint.Close();
 												docprint = null;
 												if (File.Exists(pdfFileName))
 												{
@@ -2914,8 +2920,11 @@ namespace MacMBoxExport
 										}
 									}
 
-									iTotConvertedMsgFiles++;
-									iCurConvertedMsgFilesPerFolder++;
+									if (File.Exists(pdfFileName))
+									{
+										iTotConvertedMsgFiles++;
+										iCurConvertedMsgFilesPerFolder++;
+									}
 
 									if (File.Exists(htmlFileName))
 									{
@@ -3553,6 +3562,10 @@ namespace MacMBoxExport
 							}
 						}
 					}
+					if (subfldMbox != null)
+					{
+						subfldMbox.Dispose();
+					}
 				} // input list loop
 
 				if(iExportType == 8){
@@ -3578,6 +3591,14 @@ namespace MacMBoxExport
 							subfldmbx.Dispose();
 						}
 					}
+				}
+				if (pstCurrent != null)
+				{
+					pstCurrent.Dispose();
+				}
+				if (mbx != null)
+				{
+					mbx.Dispose();
 				}
 
 				Log.WriteLog("Destination Path :" + strDestFilePath);
@@ -3615,6 +3636,10 @@ namespace MacMBoxExport
 			catch (Exception e) {
 				string sErrMsgX = string.Format("{0} exception caught", e);
 				Log.WriteErrorLog(" "+sErrMsgX+" in VC.Thread78");
+				BeginInvokeOnMainThread(() =>
+				{
+					OnExportCompleteInCaseOfError();
+				});
 			}
 		}
 
