@@ -12,7 +12,7 @@ using PdfSharpCore.Pdf;
 namespace EMLConverter
 {
     /// <summary>
-    /// The document converters of Class1: DOCX and DOC (Seventeen), PDF (Sixteen) and TXT (Eveven).
+    /// The document converters of Class1: DOCX and DOC (SaveDocxOrDoc), PDF (SavePdf) and TXT (SaveTxt).
     /// Each writes the header block (GetHeaderLines) and the body text of one message.
     /// </summary>
     public partial class Class1
@@ -24,7 +24,7 @@ namespace EMLConverter
         /// DOCX (4, Word 2007) with DocumentFormat.OpenXml, or DOC (5, Word 2000) written as RTF:
         /// the header block, its names bold, then the body. 0 when written, 1 on failure.
         /// </summary>
-        public int Seventeen(Aspose.Email.Mapi.MapiMessage oMapiMessage, Aspose.Email.MailMessage message, int iCount, string fName, int iNamingCon, int isDir, string strDestPath, int radioFlag, int iExportType)
+        public int SaveDocxOrDoc(Aspose.Email.Mapi.MapiMessage oMapiMessage, Aspose.Email.MailMessage message, int iCount, string fName, int iNamingCon, int isDir, string strDestPath, int radioFlag, int iExportType)
         {
             try
             {
@@ -73,7 +73,7 @@ namespace EMLConverter
             catch (Exception es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Seventeen");
+                Log.WriteErrorLog(" " + strError + " in C1.SaveDocxOrDoc");
                 return 1;
             }
         }
@@ -83,7 +83,7 @@ namespace EMLConverter
         /// needed. bEmbedAtt embeds each attachment as an attached file (/EmbeddedFiles); bSaveAtt
         /// saves each attachment into the folder "name_Attachments" beside the PDF. 0 written, 1 failure.
         /// </summary>
-        public int Sixteen(Aspose.Email.Mapi.MapiMessage oMapiMessage, Aspose.Email.MailMessage message, int iCount, string fName, int iNamingCon, int isDir, string strDestPath, int radioFlag, bool bSaveAtt, bool bEmbedAtt)
+        public int SavePdf(Aspose.Email.Mapi.MapiMessage oMapiMessage, Aspose.Email.MailMessage message, int iCount, string fName, int iNamingCon, int isDir, string strDestPath, int radioFlag, bool bSaveAtt, bool bEmbedAtt)
         {
             try
             {
@@ -124,7 +124,7 @@ namespace EMLConverter
             catch (Exception es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Sixteen");
+                Log.WriteErrorLog(" " + strError + " in C1.SavePdf");
                 return 1;
             }
         }
@@ -132,7 +132,7 @@ namespace EMLConverter
         /// <summary>
         /// TXT (13): the header block lines, a blank line, then the plain body, in UTF-8. 0/1.
         /// </summary>
-        public int Eveven(Aspose.Email.Mapi.MapiMessage oMapiMessage, Aspose.Email.MailMessage message, int iCount, string fName, int iNamingCon, int isDir, string strDestPath, int radioFlag)
+        public int SaveTxt(Aspose.Email.Mapi.MapiMessage oMapiMessage, Aspose.Email.MailMessage message, int iCount, string fName, int iNamingCon, int isDir, string strDestPath, int radioFlag)
         {
             try
             {
@@ -149,7 +149,7 @@ namespace EMLConverter
             catch (Exception es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Eveven");
+                Log.WriteErrorLog(" " + strError + " in C1.SaveTxt");
                 return 1;
             }
         }

@@ -4,8 +4,8 @@ using MailBee.ImapMail;
 namespace EMLConverter
 {
     /// <summary>
-    /// IMAP export: connect and log in (Three), create the destination folder (Twenty), upload a
-    /// message (Forteen).
+    /// IMAP export: connect and log in (ConnectImap), create the destination folder
+    /// (CreateImapFolder), upload a message (UploadImapMessage).
     /// </summary>
     public partial class Class1
     {
@@ -14,7 +14,7 @@ namespace EMLConverter
         /// folder delimiter), 1 login refused, 2 host not found, refused or timed out, 3 any other
         /// failure (also a port that is no number). On failure objImap is null.
         /// </summary>
-        public int Three(string email, string pass, string host, string port, ref Imap objImap, ref string delimiter)
+        public int ConnectImap(string email, string pass, string host, string port, ref Imap objImap, ref string delimiter)
         {
             // A connection left from an earlier run is closed first.
             if (objImap != null)
@@ -34,7 +34,7 @@ namespace EMLConverter
             int iPort = 0;
             if (int.TryParse(port, out iPort) == false || iPort <= 0 || iPort > 65535)
             {
-                Log.WriteErrorLog(" IMAP port is no number: " + port + " in C1.Three");
+                Log.WriteErrorLog(" IMAP port is no number: " + port + " in C1.ConnectImap");
                 return 3;
             }
 
@@ -63,7 +63,7 @@ namespace EMLConverter
         /// server's delimiter; existing levels are kept and empty levels are left out (folderPath
         /// becomes the path without them). 0 when the folder exists afterwards, 1 otherwise.
         /// </summary>
-        public int Twenty(ref string folderPath, Imap objImap, string delimiter)
+        public int CreateImapFolder(ref string folderPath, Imap objImap, string delimiter)
         {
             if (objImap == null || folderPath == null)
             {
@@ -141,7 +141,7 @@ namespace EMLConverter
         /// Appends the message to the folder. When the connection has dropped, connects and logs
         /// in again once with the given account and tries once more. 0 when stored, 1 otherwise.
         /// </summary>
-        public int Forteen(Aspose.Email.MailMessage message, Imap objImap, string folderPath, string email, string pass, string host, string port, ref string delimiter)
+        public int UploadImapMessage(Aspose.Email.MailMessage message, Imap objImap, string folderPath, string email, string pass, string host, string port, ref string delimiter)
         {
             if (message == null || objImap == null || folderPath == null)
             {
@@ -212,7 +212,7 @@ namespace EMLConverter
         }
 
         /// <summary>
-        /// Connects and logs in with this object; the codes of Three.
+        /// Connects and logs in with this object; the codes of ConnectImap.
         /// </summary>
         private int ConnectAndLogin(Imap imap, string email, string pass, string host, int iPort, ref string delimiter)
         {

@@ -13,23 +13,23 @@ namespace EMLConverter
         /// MBOX, a file item: opens strDestPath/&lt;file name&gt;.mbox (made unique) and its writer.
         /// FL is the destination, FT the mbox file. 0 ok, 1 failed.
         /// </summary>
-        public int Five(string itemName, string strDestPath, ref string FL, ref string FT, ref FileStream debug, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer)
+        public int OpenMboxForFile(string itemName, string strDestPath, ref string FL, ref string FT, ref FileStream debug, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer)
         {
-            return OpenMbox(strDestPath, Path.GetFileNameWithoutExtension(itemName), ref FL, ref FT, ref debug, ref writer, "C1.Five");
+            return OpenMbox(strDestPath, Path.GetFileNameWithoutExtension(itemName), ref FL, ref FT, ref debug, ref writer, "C1.OpenMboxForFile");
         }
 
         /// <summary>
         /// MBOX, a folder item: opens &lt;folder name&gt;.mbox (made unique) inside strDestPath, the
         /// item's own folder. A folder without messages gets no mbox. 0 ok, 1 failed.
         /// </summary>
-        public int Seven(string itemName, string strDestPath, ref string FL, ref string FT, ref FileStream debug, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer, List<int> TotFilesPerFolderCountList, int indexRef)
+        public int OpenMboxForFolder(string itemName, string strDestPath, ref string FL, ref string FT, ref FileStream debug, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer, List<int> TotFilesPerFolderCountList, int indexRef)
         {
             if (TotFilesPerFolderCountList != null && indexRef >= 0 && indexRef < TotFilesPerFolderCountList.Count && TotFilesPerFolderCountList[indexRef] <= 0)
             {
                 FL = strDestPath;
                 return 0;
             }
-            return OpenMbox(strDestPath, Path.GetFileName(itemName.TrimEnd('/')), ref FL, ref FT, ref debug, ref writer, "C1.Seven");
+            return OpenMbox(strDestPath, Path.GetFileName(itemName.TrimEnd('/')), ref FL, ref FT, ref debug, ref writer, "C1.OpenMboxForFolder");
         }
 
         /// <summary>
@@ -68,9 +68,9 @@ namespace EMLConverter
         /// TBProfilePath ("in/sub" -> in.sbd/sub), making the parents' empty mbox files and .sbd
         /// folders as Thunderbird lays them out. 0 ok, 1 failed, 2 no profile path.
         /// </summary>
-        public int Eight(int flag12, string strDestPath, string TBProfilePath, List<string> inputListFinRoot, int indexRef, string itemName, ref FileStream debug2, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter TBWriter)
+        public int OpenThunderbirdFolder(int iNoTBProfileFlag, string strDestPath, string TBProfilePath, List<string> inputListFinRoot, int indexRef, string itemName, ref FileStream debug2, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter TBWriter)
         {
-            if (flag12 == 1 || string.IsNullOrEmpty(TBProfilePath))
+            if (iNoTBProfileFlag == 1 || string.IsNullOrEmpty(TBProfilePath))
             {
                 return 2;
             }
@@ -105,7 +105,7 @@ namespace EMLConverter
                 }
                 TBWriter = null;
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Eight");
+                Log.WriteErrorLog(" " + strError + " in C1.OpenThunderbirdFolder");
                 return 1;
             }
         }
@@ -114,7 +114,7 @@ namespace EMLConverter
         /// Thunderbird: appends the message to its folder's mbox (TBWriter), or to the root mbox
         /// (writer) for a file item. 0 written, 1 failed.
         /// </summary>
-        public int Fifteen(int isDir, Aspose.Email.MailMessage message, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter TBWriter, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer)
+        public int AppendThunderbirdMessage(int isDir, Aspose.Email.MailMessage message, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter TBWriter, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer)
         {
             try
             {
@@ -129,7 +129,7 @@ namespace EMLConverter
             catch (Exception es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Fifteen");
+                Log.WriteErrorLog(" " + strError + " in C1.AppendThunderbirdMessage");
                 return 1;
             }
         }
@@ -139,7 +139,7 @@ namespace EMLConverter
         /// in, then sub), reusing the folders that exist and adding the others; folderInfo ends on
         /// the deepest. 0 ok, 1 when it cannot.
         /// </summary>
-        public int Nine(string itemName, ref Aspose.Email.Storage.Pst.FolderInfo folderInfo)
+        public int FindOrAddPstFolder(string itemName, ref Aspose.Email.Storage.Pst.FolderInfo folderInfo)
         {
             try
             {
@@ -160,7 +160,7 @@ namespace EMLConverter
             catch (Exception es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Nine");
+                Log.WriteErrorLog(" " + strError + " in C1.FindOrAddPstFolder");
                 return 1;
             }
         }

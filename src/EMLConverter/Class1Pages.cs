@@ -18,17 +18,17 @@ namespace EMLConverter
         /// HTML, a file item: its pages go into the destination, its attachments into
         /// FL/Attachments (made when a message has some).
         /// </summary>
-        public void Four(string itemName, ref string FL, string strDestPath, ref string FT)
+        public void SetHtmlFileItemFolders(string itemName, ref string FL, string strDestPath, ref string FT)
         {
-            SetPageFolders(strDestPath, ref FL, ref FT, "C1.Four");
+            SetPageFolders(strDestPath, ref FL, ref FT, "C1.SetHtmlFileItemFolders");
         }
 
         /// <summary>
         /// HTML, a folder item: strDestPath is already the item's own folder.
         /// </summary>
-        public void Six(string itemName, string strDestPath, ref string FL, ref string FT)
+        public void SetHtmlFolderItemFolders(string itemName, string strDestPath, ref string FL, ref string FT)
         {
-            SetPageFolders(strDestPath, ref FL, ref FT, "C1.Six");
+            SetPageFolders(strDestPath, ref FL, ref FT, "C1.SetHtmlFolderItemFolders");
         }
 
         private void SetPageFolders(string strDestPath, ref string FL, ref string FT, string strWhere)
@@ -53,7 +53,7 @@ namespace EMLConverter
         /// body (or the text body in &lt;pre&gt;), and links to the attachments saved into FT.
         /// 0 written, 1 skipped.
         /// </summary>
-        public int Nineteen(Aspose.Email.Mapi.MapiMessage oMapiMessage, Aspose.Email.MailMessage message, string FL, string FT)
+        public int SaveHtmlPage(Aspose.Email.Mapi.MapiMessage oMapiMessage, Aspose.Email.MailMessage message, string FL, string FT)
         {
             try
             {
@@ -133,7 +133,7 @@ namespace EMLConverter
             catch (Exception es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Nineteen");
+                Log.WriteErrorLog(" " + strError + " in C1.SaveHtmlPage");
                 return 1;
             }
         }
@@ -167,7 +167,7 @@ namespace EMLConverter
         /// CSV (12): one .csv per destination folder, named after that folder; the header row when
         /// the file is new, then a row per message. 0 written, 1 failed.
         /// </summary>
-        public int Twelve(Aspose.Email.Mapi.MapiMessage oMapiMessage, Aspose.Email.MailMessage message, int iCount, string fName, int iNamingCon, int isDir, string strDestPath, int radioFlag)
+        public int AppendCsvRow(Aspose.Email.Mapi.MapiMessage oMapiMessage, Aspose.Email.MailMessage message, int iCount, string fName, int iNamingCon, int isDir, string strDestPath, int radioFlag)
         {
             try
             {
@@ -200,7 +200,7 @@ namespace EMLConverter
             catch (Exception es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Twelve");
+                Log.WriteErrorLog(" " + strError + " in C1.AppendCsvRow");
                 return 1;
             }
         }
@@ -226,7 +226,7 @@ namespace EMLConverter
         /// Notes (11): one Lotus Notes DXL Memo per message (Subject, From, SendTo, CopyTo,
         /// PostedDate, Body), named by the naming convention. 0 written, 1 failed.
         /// </summary>
-        public int Thirteen(Aspose.Email.Mapi.MapiMessage oMapiMessage, Aspose.Email.MailMessage message, int iCount, string fName, int iNamingCon, int isDir, string strDestPath, int radioFlag)
+        public int SaveNotesDxl(Aspose.Email.Mapi.MapiMessage oMapiMessage, Aspose.Email.MailMessage message, int iCount, string fName, int iNamingCon, int isDir, string strDestPath, int radioFlag)
         {
             try
             {
@@ -271,7 +271,7 @@ namespace EMLConverter
             catch (Exception es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Thirteen");
+                Log.WriteErrorLog(" " + strError + " in C1.SaveNotesDxl");
                 return 1;
             }
         }

@@ -61,7 +61,7 @@ namespace EMLConverter
         private string IMAPPort;
         private Aspose.Email.Clients.Imap.ImapClient imapClient;
         private int IMAPAppendAlertReturnFlag;
-        private int flag12;
+        private int iNoTBProfileFlag;
         private string TBProfilePath;
         private string strDestFilePathForDisplay;
         private int radioFlag;
@@ -2899,7 +2899,7 @@ namespace EMLConverter
                     {
                         // Result 0 means connected. 1, 2 and 3 choose the login, host or
                         // connection alert. Any failure then resets the UI and goes back a page.
-                        int strTempRet = Constants.class1Obj.Three(IMAPEmail, IMAPPass, IMAPHost, IMAPPort, ref objMailBeeDest, ref MailBeeDelimeterDest);
+                        int strTempRet = Constants.class1Obj.ConnectImap(IMAPEmail, IMAPPass, IMAPHost, IMAPPort, ref objMailBeeDest, ref MailBeeDelimeterDest);
                         if (strTempRet != 0)
                         {
                             if (strTempRet == 1)
@@ -2939,7 +2939,7 @@ namespace EMLConverter
                     {
                         try
                         {
-                            Constants.class1Obj.Twenty(ref strDestFilePath, objMailBeeDest, MailBeeDelimeterDest);
+                            Constants.class1Obj.CreateImapFolder(ref strDestFilePath, objMailBeeDest, MailBeeDelimeterDest);
                         }
                         catch (Exception es)
                         {
@@ -2960,7 +2960,7 @@ namespace EMLConverter
 
                             if (TBProfilePath.Length <= 0)
                             {
-                                flag12 = 1;
+                                iNoTBProfileFlag = 1;
                             }
 
                             else
@@ -3019,7 +3019,7 @@ namespace EMLConverter
                         }
                         else
                         {
-                            flag12 = 1;
+                            iNoTBProfileFlag = 1;
                         }
                     }
                     catch (Exception es)
@@ -3136,7 +3136,7 @@ namespace EMLConverter
 
                         if (iExportType == 0)
                         {
-                            int tempexp = Constants.class1Obj.Nine(itemName, ref folderInfo);
+                            int tempexp = Constants.class1Obj.FindOrAddPstFolder(itemName, ref folderInfo);
                             if (tempexp == 1)
                             {
                                 indexRef = indexRef + 1;
@@ -3147,7 +3147,7 @@ namespace EMLConverter
                         {
                             if (iExportType == 9)
                             {
-                                int iThunderbirdRet = Constants.class1Obj.Eight(flag12, strDestFilePath, TBProfilePath, inputListFinRoot, indexRef, itemName, ref debug2, ref TBProfileMailStorageWriter);
+                                int iThunderbirdRet = Constants.class1Obj.OpenThunderbirdFolder(iNoTBProfileFlag, strDestFilePath, TBProfilePath, inputListFinRoot, indexRef, itemName, ref debug2, ref TBProfileMailStorageWriter);
                                 if (iThunderbirdRet == 1)
                                 {
                                     BeginInvokeOnMainThread(() => { MboxErrorAlert(); });
@@ -3200,7 +3200,7 @@ namespace EMLConverter
 
                                 try
                                 {
-                                    Constants.class1Obj.Twenty(ref strDestFilePathOrginal, objMailBeeDest, MailBeeDelimeterDest);
+                                    Constants.class1Obj.CreateImapFolder(ref strDestFilePathOrginal, objMailBeeDest, MailBeeDelimeterDest);
                                     strDestFilePath = strDestFilePathOrginal;
                                 }
                                 catch (Exception es)
@@ -3233,7 +3233,7 @@ namespace EMLConverter
                         }
                         if (iExportType == 8)
                         {
-                            if (Constants.class1Obj.Seven(itemName, strDestFilePath, ref FL, ref FT, ref debug, ref Tab1Writer, TotFilesPerFolderCountList, indexRef) == 1)
+                            if (Constants.class1Obj.OpenMboxForFolder(itemName, strDestFilePath, ref FL, ref FT, ref debug, ref Tab1Writer, TotFilesPerFolderCountList, indexRef) == 1)
                             {
                                 BeginInvokeOnMainThread(() => { MboxErrorAlert(); });
                                 indexRef = indexRef + 1;
@@ -3242,7 +3242,7 @@ namespace EMLConverter
                         }
                         else if (iExportType == 6)
                         {
-                            Constants.class1Obj.Six(itemName, strDestFilePath, ref FL, ref FT);
+                            Constants.class1Obj.SetHtmlFolderItemFolders(itemName, strDestFilePath, ref FL, ref FT);
                         }
                     }
                     else
@@ -3302,7 +3302,7 @@ namespace EMLConverter
                         {
                             try
                             {
-                                Constants.class1Obj.Four(itemName, ref FL, strDestFilePath, ref FT);
+                                Constants.class1Obj.SetHtmlFileItemFolders(itemName, ref FL, strDestFilePath, ref FT);
                             }
                             catch (Exception es)
                             {
@@ -3312,7 +3312,7 @@ namespace EMLConverter
                         }
                         else if (iExportType == 8)
                         {
-                            if(Constants.class1Obj.Five(itemName, strDestFilePath, ref FL, ref FT, ref debug, ref Tab1Writer) == 1)
+                            if(Constants.class1Obj.OpenMboxForFile(itemName, strDestFilePath, ref FL, ref FT, ref debug, ref Tab1Writer) == 1)
                             {
 
                                 BeginInvokeOnMainThread(() => { MboxErrorAlert(); });
@@ -3330,7 +3330,7 @@ namespace EMLConverter
                             }
                             try
                             {
-                                Constants.class1Obj.Twenty(ref strDestFilePath, objMailBeeDest, MailBeeDelimeterDest);
+                                Constants.class1Obj.CreateImapFolder(ref strDestFilePath, objMailBeeDest, MailBeeDelimeterDest);
                             }
                             catch (Exception es)
                             {
@@ -3530,7 +3530,7 @@ namespace EMLConverter
                             }
                             else if (iExportType == 1 || iExportType == 2)//emm and eml
                             {
-                                if (Constants.class1Obj.Ten(oMapiMessage, message, iCurMsgFilesinFolderCount, fName, SelectedNamingCon, isDir, strDestFilePath, radioFlag, iExportType) == 0)
+                                if (Constants.class1Obj.SaveEmlOrEmlx(oMapiMessage, message, iCurMsgFilesinFolderCount, fName, SelectedNamingCon, isDir, strDestFilePath, radioFlag, iExportType) == 0)
                                 {
                                     iTotConvertedMsgFiles++;
 
@@ -3539,7 +3539,7 @@ namespace EMLConverter
                             }
                             else if (iExportType == 3)//msg
                             {
-                                if (Constants.class1Obj.Eighteen(oMapiMessage, message, iCurMsgFilesinFolderCount, fName, SelectedNamingCon, isDir, strDestFilePath, radioFlag) == 0)
+                                if (Constants.class1Obj.SaveMsg(oMapiMessage, message, iCurMsgFilesinFolderCount, fName, SelectedNamingCon, isDir, strDestFilePath, radioFlag) == 0)
                                 {
                                     iTotConvertedMsgFiles++;
 
@@ -3548,7 +3548,7 @@ namespace EMLConverter
                             }
                             else if (iExportType == 4 || iExportType == 5)//12x or 09x
                             {
-                                if (Constants.class1Obj.Seventeen(oMapiMessage, message, iCurMsgFilesinFolderCount, fName, SelectedNamingCon, isDir, strDestFilePath, radioFlag, iExportType) == 0)
+                                if (Constants.class1Obj.SaveDocxOrDoc(oMapiMessage, message, iCurMsgFilesinFolderCount, fName, SelectedNamingCon, isDir, strDestFilePath, radioFlag, iExportType) == 0)
                                 {
                                     iTotConvertedMsgFiles++;
 
@@ -3557,7 +3557,7 @@ namespace EMLConverter
                             }
                             else if (iExportType == 6)//html
                             {
-                                int htmlRet = Constants.class1Obj.Nineteen(oMapiMessage, message, FL, FT);
+                                int htmlRet = Constants.class1Obj.SaveHtmlPage(oMapiMessage, message, FL, FT);
                                 if (htmlRet == 0)
                                 {
                                     iTotConvertedMsgFiles++;
@@ -3573,7 +3573,7 @@ namespace EMLConverter
                             }
                             else if (iExportType == 7)//header
                             {
-                                if (Constants.class1Obj.Sixteen(oMapiMessage, message, iCurMsgFilesinFolderCount, fName, SelectedNamingCon, isDir, strDestFilePath, radioFlag, bTab3PdfAttSaveFlag, bTab3PdfAttFlag) == 0)
+                                if (Constants.class1Obj.SavePdf(oMapiMessage, message, iCurMsgFilesinFolderCount, fName, SelectedNamingCon, isDir, strDestFilePath, radioFlag, bTab3PdfAttSaveFlag, bTab3PdfAttFlag) == 0)
                                 {
                                     iTotConvertedMsgFiles++;
                                     iCurConvertedMsgFilesPerFolder++;
@@ -3619,7 +3619,7 @@ namespace EMLConverter
                             }
                             else if (iExportType == 9)//Thunderbird
                             {
-                                if (Constants.class1Obj.Fifteen(isDir, message, ref TBProfileMailStorageWriter, ref writer) == 0)
+                                if (Constants.class1Obj.AppendThunderbirdMessage(isDir, message, ref TBProfileMailStorageWriter, ref writer) == 0)
                                 {
                                     iTotConvertedMsgFiles++;
                                     iCurConvertedMsgFilesPerFolder++;
@@ -3627,7 +3627,7 @@ namespace EMLConverter
                             }
                             else if (iExportType == 10)//imap
                             {
-                                if (Constants.class1Obj.Forteen(message, objMailBeeDest, strDestFilePath, IMAPEmail, IMAPPass, IMAPHost, IMAPPort, ref MailBeeDelimeterDest) == 0)
+                                if (Constants.class1Obj.UploadImapMessage(message, objMailBeeDest, strDestFilePath, IMAPEmail, IMAPPass, IMAPHost, IMAPPort, ref MailBeeDelimeterDest) == 0)
                                 {
                                     iTotConvertedMsgFiles++;
                                     iCurConvertedMsgFilesPerFolder++;
@@ -3635,7 +3635,7 @@ namespace EMLConverter
                             }
                             else if (iExportType == 11)//Notes
                             {
-                                if (Constants.class1Obj.Thirteen(oMapiMessage, message, iCurMsgFilesinFolderCount, fName, SelectedNamingCon, isDir, strDestFilePath, radioFlag) == 0)
+                                if (Constants.class1Obj.SaveNotesDxl(oMapiMessage, message, iCurMsgFilesinFolderCount, fName, SelectedNamingCon, isDir, strDestFilePath, radioFlag) == 0)
                                 {
                                     iTotConvertedMsgFiles++;
                                     iCurConvertedMsgFilesPerFolder++;
@@ -3643,7 +3643,7 @@ namespace EMLConverter
                             }
                             else if (iExportType == 12)//csv
                             {
-                                if (Constants.class1Obj.Twelve(oMapiMessage, message, iCurMsgFilesinFolderCount, fName, SelectedNamingCon, isDir, strDestFilePath, radioFlag) == 0)
+                                if (Constants.class1Obj.AppendCsvRow(oMapiMessage, message, iCurMsgFilesinFolderCount, fName, SelectedNamingCon, isDir, strDestFilePath, radioFlag) == 0)
                                 {
                                     iTotConvertedMsgFiles++;
                                     iCurConvertedMsgFilesPerFolder++;
@@ -3651,7 +3651,7 @@ namespace EMLConverter
                             }
                             else if (iExportType == 13)//txt
                             {
-                                if (Constants.class1Obj.Eveven(oMapiMessage, message, iCurMsgFilesinFolderCount, fName, SelectedNamingCon, isDir, strDestFilePath, radioFlag) == 0)
+                                if (Constants.class1Obj.SaveTxt(oMapiMessage, message, iCurMsgFilesinFolderCount, fName, SelectedNamingCon, isDir, strDestFilePath, radioFlag) == 0)
                                 {
                                     iTotConvertedMsgFiles++;
                                     iCurConvertedMsgFilesPerFolder++;
