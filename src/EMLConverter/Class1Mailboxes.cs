@@ -13,30 +13,30 @@ namespace EMLConverter
         /// MBOX, a file item: opens strDestPath/&lt;file name&gt;.mbox (made unique) and its writer.
         /// FL is the destination, FT the mbox file. 0 ok, 1 failed.
         /// </summary>
-        public int OpenMboxForFile(string itemName, string strDestPath, ref string FL, ref string FT, ref FileStream debug, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer)
+        public int OpenMboxForFile(string itemName, string strDestPath, ref string FL, ref string FT, ref FileStream mboxStream, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer)
         {
-            return OpenMbox(strDestPath, Path.GetFileNameWithoutExtension(itemName), ref FL, ref FT, ref debug, ref writer, "C1.OpenMboxForFile");
+            return OpenMbox(strDestPath, Path.GetFileNameWithoutExtension(itemName), ref FL, ref FT, ref mboxStream, ref writer, "C1.OpenMboxForFile");
         }
 
         /// <summary>
         /// MBOX, a folder item: opens &lt;folder name&gt;.mbox (made unique) inside strDestPath, the
         /// item's own folder. A folder without messages gets no mbox. 0 ok, 1 failed.
         /// </summary>
-        public int OpenMboxForFolder(string itemName, string strDestPath, ref string FL, ref string FT, ref FileStream debug, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer, List<int> TotFilesPerFolderCountList, int indexRef)
+        public int OpenMboxForFolder(string itemName, string strDestPath, ref string FL, ref string FT, ref FileStream mboxStream, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer, List<int> TotFilesPerFolderCountList, int indexRef)
         {
             if (TotFilesPerFolderCountList != null && indexRef >= 0 && indexRef < TotFilesPerFolderCountList.Count && TotFilesPerFolderCountList[indexRef] <= 0)
             {
                 FL = strDestPath;
                 return 0;
             }
-            return OpenMbox(strDestPath, Path.GetFileName(itemName.TrimEnd('/')), ref FL, ref FT, ref debug, ref writer, "C1.OpenMboxForFolder");
+            return OpenMbox(strDestPath, Path.GetFileName(itemName.TrimEnd('/')), ref FL, ref FT, ref mboxStream, ref writer, "C1.OpenMboxForFolder");
         }
 
         /// <summary>
-        /// Opens a new mbox file and its writer, which owns the stream: debug stays null, since the
-        /// worker closes debug before it disposes the writer.
+        /// Opens a new mbox file and its writer, which owns the stream: mboxStream stays null, since
+        /// the worker closes mboxStream before it disposes the writer.
         /// </summary>
-        private int OpenMbox(string strDestPath, string strName, ref string FL, ref string FT, ref FileStream debug, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer, string strWhere)
+        private int OpenMbox(string strDestPath, string strName, ref string FL, ref string FT, ref FileStream mboxStream, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer, string strWhere)
         {
             FileStream fs = null;
             try
@@ -45,7 +45,7 @@ namespace EMLConverter
                 string strMbox = GetUniqueFilePath(strDestPath, ToSafeName(strName), ".mbox");
                 fs = new FileStream(strMbox, FileMode.CreateNew, FileAccess.Write);
                 writer = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(fs, false);
-                debug = null;
+                mboxStream = null;
                 FL = strDestPath;
                 FT = strMbox;
                 return 0;
@@ -68,7 +68,7 @@ namespace EMLConverter
         /// TBProfilePath ("in/sub" -> in.sbd/sub), making the parents' empty mbox files and .sbd
         /// folders as Thunderbird lays them out. 0 ok, 1 failed, 2 no profile path.
         /// </summary>
-        public int OpenThunderbirdFolder(int iNoTBProfileFlag, string strDestPath, string TBProfilePath, List<string> inputListFinRoot, int indexRef, string itemName, ref FileStream debug2, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter TBWriter)
+        public int OpenThunderbirdFolder(int iNoTBProfileFlag, string strDestPath, string TBProfilePath, List<string> inputListFinRoot, int indexRef, string itemName, ref FileStream tbFolderStream, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter TBWriter)
         {
             if (iNoTBProfileFlag == 1 || string.IsNullOrEmpty(TBProfilePath))
             {
@@ -92,16 +92,16 @@ namespace EMLConverter
                     strDir = strParent + ConstantsDll.FiveNine;
                     Directory.CreateDirectory(strDir);
                 }
-                debug2 = new FileStream(Path.Combine(strDir, ToSafeName(names[names.Length - 1])), FileMode.Append, FileAccess.Write);
-                TBWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(debug2, false);
+                tbFolderStream = new FileStream(Path.Combine(strDir, ToSafeName(names[names.Length - 1])), FileMode.Append, FileAccess.Write);
+                TBWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(tbFolderStream, false);
                 return 0;
             }
             catch (Exception es)
             {
-                if (debug2 != null)
+                if (tbFolderStream != null)
                 {
-                    debug2.Dispose();
-                    debug2 = null;
+                    tbFolderStream.Dispose();
+                    tbFolderStream = null;
                 }
                 TBWriter = null;
                 string strError = string.Format("{0} exception caught", es);

@@ -52,8 +52,8 @@ namespace EMLConverter
         private string Tab4FolderStatusUpdateStr;
         private string Tab4FolderCountStatusUpdateStr;
         private string Tab4FilesCountStatusUpdateStr;
-        private string Tab4CurXMLFileContactUpdateStr;
-        private bool downButton;
+        private string Tab4ItemCountStatusUpdateStr;
+        private bool viewDisappeared;
         private bool SkipFile;
         private string IMAPEmail;
         private string IMAPPass;
@@ -98,13 +98,13 @@ namespace EMLConverter
             iBKMode = 1;
             try
             {
-                NSAppearance ba = View.GetEffectiveAppearance();
-                if (ba.Name == ConstantsDll.ThreeOne)
+                NSAppearance appearance = View.GetEffectiveAppearance();
+                if (appearance.Name == ConstantsDll.ThreeOne)
                 {
                     iBKMode = 2;
                     ConstantsDll.iBKModeG = 2;
                 }
-                if (ba.Name == ConstantsDll.ThreeTwo)
+                if (appearance.Name == ConstantsDll.ThreeTwo)
                 {
                     iBKMode = 1;
                     ConstantsDll.iBKModeG = 1;
@@ -164,7 +164,7 @@ namespace EMLConverter
 
             // Marks that the view went away, so the next ViewWillAppear returns early and does not
             // re-run the licence and UI initialisation.
-            downButton = true;
+            viewDisappeared = true;
             base.ViewWillDisappear();
         }
 
@@ -209,9 +209,9 @@ namespace EMLConverter
                     alert.AddButton("No");
                     alert.AddButton("Exit");
 
-                    // NSAlert returns 1000 for the first added button, which is "No", so closing
-                    // is refused and the exit flag is cleared.
-                    if (alert.RunModal() == 1000)
+                    // The first added button is "No", so closing is refused and the exit flag is
+                    // cleared.
+                    if (alert.RunModal() == (long)NSAlertButtonReturn.First)
                     {
                         exitFlag = false;
                         return false;
@@ -280,9 +280,9 @@ namespace EMLConverter
 
                 // Set by ViewWillDisappear. A reappearance consumes the flag and skips everything
                 // below, so that setup runs only on the first appearance.
-                if (downButton)
+                if (viewDisappeared)
                 {
-                    downButton = false;
+                    viewDisappeared = false;
                     return;
                 }
 
@@ -564,8 +564,7 @@ namespace EMLConverter
                 }
                 try
                 {
-                    NSTabViewItem item = TabView.Items[0];
-                    TabView.Select(item);
+                    TabView.Select(TabView.Items[0]);
                 }
                 catch(Exception es)
                 {
@@ -672,7 +671,7 @@ namespace EMLConverter
                     Tab4FilesCountStatusUpdateStr = "";
                     iCurConvertedMsgFilesPerFolder = 0;
 
-                    downButton = false;
+                    viewDisappeared = false;
                     strExpString = " ";
                     Tab2StopFlag = 0;
                     Tab2StatusUpdateStr = "";
@@ -1068,8 +1067,7 @@ namespace EMLConverter
             {
                 if (TabView.Selected == Tab2)
                 {
-                    NSTabViewItem item = TabView.Items[0];
-                    TabView.Select(item);
+                    TabView.Select(TabView.Items[0]);
 
                     BackButton.Enabled = false;
                     BackButton.Hidden = true;
@@ -1106,8 +1104,7 @@ namespace EMLConverter
             {
                 if (TabView.Selected == Tab3)
                 {
-                    NSTabViewItem item = TabView.Items[1];
-                    TabView.Select(item);
+                    TabView.Select(TabView.Items[1]);
 
                     BackButton.Enabled = true;
                     BackButton.Hidden = false;
@@ -1137,8 +1134,7 @@ namespace EMLConverter
             {
                 if (TabView.Selected == Tab4)
                 {
-                    NSTabViewItem item = TabView.Items[2];
-                    TabView.Select(item);
+                    TabView.Select(TabView.Items[2]);
 
                     NextButton.Title = ConstantsDll.FiveFour;
                     BackButton.Enabled = true;
@@ -1173,8 +1169,7 @@ namespace EMLConverter
                 openPanel.CanChooseFiles = false;
                 openPanel.AllowsMultipleSelection = false;
                 openPanel.CanChooseDirectories = true;
-                // A RunModal result of 1 is the OK response for an open panel.
-                if (openPanel.RunModal() == 1)
+                if (openPanel.RunModal() == (long)NSModalResponse.OK)
                 {
                     string directoryToStoreFiles = openPanel.Url.Path;
                     DestPathField.StringValue = directoryToStoreFiles;
@@ -1273,8 +1268,7 @@ namespace EMLConverter
                     Tab2WaitCursor.Hidden = false;
                     Tab2ShowBusyCursor();
 
-                    NSTabViewItem item = TabView.Items[1];
-                    TabView.Select(item);
+                    TabView.Select(TabView.Items[1]);
 
                     BackButton.Enabled = true;
                     BackButton.Hidden = false;
@@ -1336,8 +1330,7 @@ namespace EMLConverter
                         return;
                     }
 
-                    NSTabViewItem item = TabView.Items[2];
-                    TabView.Select(item);
+                    TabView.Select(TabView.Items[2]);
 
                     BackButton.Enabled = true;
                     BackButton.Hidden = false;
@@ -1450,8 +1443,7 @@ namespace EMLConverter
                         }
                     }
 
-                    NSTabViewItem item = TabView.Items[3];
-                    TabView.Select(item);
+                    TabView.Select(TabView.Items[3]);
 
                     FirstProgressBar.Hidden = false;
                     FirstProgressBar.StartAnimation(this);
@@ -1513,8 +1505,7 @@ namespace EMLConverter
                     SelectedNamingCon = (int)PopupNameCon.IndexOfSelectedItem;
                     StopFlag = false;
 
-                    DateTime time = DateTime.Now;
-                    string[] DateString = time.GetDateTimeFormats();
+                    string[] DateString = DateTime.Now.GetDateTimeFormats();
                     // Entry 15 of the current culture's date-time format list is used as the name
                     // of the dated output subfolder.
                     string dirSaveDat = DateString[15];
@@ -1805,17 +1796,16 @@ namespace EMLConverter
                     };
                     alert.AddButton("Ok");
                     alert.AddButton("Cancel");
-                    // 1000 is the first button, "Ok". The worker reads StopFlag between files and
+                    // The first button is "Ok". The worker reads StopFlag between files and
                     // folders, so stopping is not immediate.
-                    if (alert.RunModal() == 1000)
+                    if (alert.RunModal() == (long)NSAlertButtonReturn.First)
                     {
                         StopFlag = true;
                     }
                 }
                 else if (StopButton.Title == "Show Report")
                 {
-                    string strDestViewFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                    strDestViewFolderPath = strDestViewFolderPath + ConstantsDll.ThreeNine + ConstantsDll.FourZero + ConstantsDll.ThreeNine + ConstantsDll.PRODUCTNAMEDIR + ConstantsDll.ThreeNine + ConstantsDll.FiveSix;
+                    string strDestViewFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + ConstantsDll.ThreeNine + ConstantsDll.FourZero + ConstantsDll.ThreeNine + ConstantsDll.PRODUCTNAMEDIR + ConstantsDll.ThreeNine + ConstantsDll.FiveSix;
                     System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(strDestViewFolderPath) { UseShellExecute = true });
                 }
             }
@@ -1854,10 +1844,9 @@ namespace EMLConverter
                 fileTypes[0] = ConstantsDll.FiveOne;
                 openPanel.AllowedFileTypes = fileTypes;
 
-                if (openPanel.RunModal() == 1)
+                if (openPanel.RunModal() == (long)NSModalResponse.OK)
                 {
-                    NSUrl[] urls = openPanel.Urls;
-                    foreach (NSUrl url in urls)
+                    foreach (NSUrl url in openPanel.Urls)
                     {
                         string strFile = url.Path;
                         // Paths already in inputList are skipped, so adding the same file twice
@@ -1925,7 +1914,7 @@ namespace EMLConverter
                 openPanel.AllowsMultipleSelection = true;
                 openPanel.CanChooseDirectories = true;
 
-                if (openPanel.RunModal() == 1)
+                if (openPanel.RunModal() == (long)NSModalResponse.OK)
                 {
                     foreach (NSUrl url in openPanel.Urls)
                     {
@@ -2076,7 +2065,7 @@ namespace EMLConverter
             };
             alert.AddButton("Ok");
             alert.AddButton("Cancel");
-            if (alert.RunModal() == 1000)
+            if (alert.RunModal() == (long)NSAlertButtonReturn.First)
             {
                 // Read by FillDataforTab2 only between top-level inputs, so a large folder already
                 // being scanned finishes first.
@@ -2118,9 +2107,9 @@ namespace EMLConverter
 
                 if (nodeTree.HasChildren == true)
                 {
-                    foreach (Node A in nodeTree.leaf)
+                    foreach (Node child in nodeTree.leaf)
                     {
-                        Tab2OutlineView.ExpandItem(A, false);
+                        Tab2OutlineView.ExpandItem(child, false);
                     }
                 }
             }
@@ -2138,9 +2127,9 @@ namespace EMLConverter
             {
                 if (node.HasChildren == true && node.Parent != null)
                 {
-                    foreach (Node A in node.leaf)
+                    foreach (Node child in node.leaf)
                     {
-                        ShowAllNodes(A);
+                        ShowAllNodes(child);
                     }
                 }
             }
@@ -2152,7 +2141,7 @@ namespace EMLConverter
         }
 
 
-        public delegate void getDir(string dir, string root, string superRoot, ref long Pid, Node nn);
+        public delegate void getDir(string dir, string root, string superRoot, ref long Pid, Node parentNode);
 
 
 
@@ -2168,11 +2157,11 @@ namespace EMLConverter
                 // The +1 also removes the slash after root. The folder must therefore start with
                 // root followed by "/".
                 string[] subDir = folder.Remove(0, root.Length + 1).Split('/');
-                int size = (int)subDir.Length;
+                int size = subDir.Length;
                 int ifound = 0;
                 int i = 0;
                 foundLevel = 0;
-                Node bkNode = null;
+                Node lastFoundNode = null;
 
                 for (i = 0; i < (size - 1); i++)
                 {
@@ -2187,14 +2176,14 @@ namespace EMLConverter
                     }
                     else
                     {
-                        bkNode = node;
+                        lastFoundNode = node;
                         foundLevel++;
                     }
                 }
 
-                if (bkNode != null && foundLevel > 0)
+                if (lastFoundNode != null && foundLevel > 0)
                 {
-                    node = bkNode;
+                    node = lastFoundNode;
                     return 1;
                 }
                 else
@@ -2231,12 +2220,12 @@ namespace EMLConverter
 
                 if (node.HasChildren == true)
                 {
-                    foreach (Node A in node.leaf)
+                    foreach (Node child in node.leaf)
                     {
-                        Node bNode = searchFolder(A, folder, ref found);
+                        Node foundNode = searchFolder(child, folder, ref found);
                         if (found == 1)
                         {
-                            return bNode;
+                            return foundNode;
                         }
                     }
                 }
@@ -2335,10 +2324,10 @@ namespace EMLConverter
                         }
                         else
                         {
-                            int dirInddd = node.FullName.LastIndexOf(ConstantsDll.ThreeNine);
-                            if (dirInddd != -1)
+                            int dirInd = node.FullName.LastIndexOf(ConstantsDll.ThreeNine);
+                            if (dirInd != -1)
                             {
-                                string strTempDir = node.FullName.Remove(dirInddd, node.FullName.Length - dirInddd);
+                                string strTempDir = node.FullName.Remove(dirInd, node.FullName.Length - dirInd);
                                 inputListDir.Add(strTempDir);
                             }
                         }
@@ -2348,9 +2337,9 @@ namespace EMLConverter
                     return;
                 }
 
-                foreach (Node A in node.leaf)
+                foreach (Node child in node.leaf)
                 {
-                    GetSelectedItems(A);
+                    GetSelectedItems(child);
                 }
             }
             catch(Exception es)
@@ -2398,7 +2387,7 @@ namespace EMLConverter
                 Tab4Table.ScrollRowToVisible(iFileCountForDispaly - 1);
             
                 Tab4FileCount.DoubleValue = iCurMsgFilesCount;
-                Tab4ItemCountStatusText.StringValue = Tab4CurXMLFileContactUpdateStr;
+                Tab4ItemCountStatusText.StringValue = Tab4ItemCountStatusUpdateStr;
             }
             catch (Exception es)
             {
@@ -2517,11 +2506,10 @@ namespace EMLConverter
                     alert2.RunModal();
                 }
 
-                // 1000 is "Ok", which opens the report folder.
-                if (returnValue == 1000)
+                // "Ok" opens the report folder.
+                if (returnValue == (long)NSAlertButtonReturn.First)
                 {
-                    string strDestViewFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                    strDestViewFolderPath = strDestViewFolderPath + ConstantsDll.ThreeNine + ConstantsDll.FourZero + ConstantsDll.ThreeNine + ConstantsDll.PRODUCTNAMEDIR + ConstantsDll.ThreeNine + ConstantsDll.FiveSix;
+                    string strDestViewFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + ConstantsDll.ThreeNine + ConstantsDll.FourZero + ConstantsDll.ThreeNine + ConstantsDll.PRODUCTNAMEDIR + ConstantsDll.ThreeNine + ConstantsDll.FiveSix;
                     try
                     {
                         System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(strDestViewFolderPath) { UseShellExecute = true });
@@ -2589,10 +2577,9 @@ namespace EMLConverter
                     alert2.RunModal();
                 }
 
-                if (returnValue == 1000)
+                if (returnValue == (long)NSAlertButtonReturn.First)
                 {
-                    string strDestViewFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                    strDestViewFolderPath = strDestViewFolderPath + ConstantsDll.ThreeNine + ConstantsDll.FourZero + ConstantsDll.ThreeNine + ConstantsDll.PRODUCTNAMEDIR + ConstantsDll.ThreeNine + ConstantsDll.FiveSix;
+                    string strDestViewFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + ConstantsDll.ThreeNine + ConstantsDll.FourZero + ConstantsDll.ThreeNine + ConstantsDll.PRODUCTNAMEDIR + ConstantsDll.ThreeNine + ConstantsDll.FiveSix;
                     try
                     {
                         System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(strDestViewFolderPath) { UseShellExecute = true });
@@ -2665,7 +2652,7 @@ namespace EMLConverter
             iCurConvertedMailOverall = 0;
             iCurFailedMailOverall = 0;
             iCurFoldersCount = 0;
-            Tab4CurXMLFileContactUpdateStr = "";
+            Tab4ItemCountStatusUpdateStr = "";
             iCurMsgFilesinFolderCount = 0;
             FailedFilesPerFolderCountList.Clear();
             FailedFilesNamesPerFolderList.Clear();
@@ -2839,22 +2826,19 @@ namespace EMLConverter
 
             try
             {
-                string sExpName = Constants.class1Obj.GetExportTypeString(iExportType);
-                Log.WriteLog("Saving Type : " + sExpName);
+                Log.WriteLog("Saving Type : " + Constants.class1Obj.GetExportTypeString(iExportType));
                 Log.WriteLog("\n");
 
                 ThreadInitializaion();
                 
-                DateTime now = DateTime.Now;
-
-                string[] DateString = now.GetDateTimeFormats();
+                string[] DateString = DateTime.Now.GetDateTimeFormats();
 
                 Aspose.Email.Storage.Pst.FolderInfo folderInfo = null;
                 Aspose.Email.Storage.Pst.FolderInfo rootfolderInfo = null;
                 Aspose.Email.Storage.Mbox.MboxrdStorageWriter writer = null;
                 Aspose.Email.Storage.Pst.PersonalStorage pst = null;
-                Aspose.Email.Storage.Mbox.MboxrdStorageWriter Tab1Writer = null;
-                System.IO.FileStream debug = null;
+                Aspose.Email.Storage.Mbox.MboxrdStorageWriter mboxWriter = null;
+                System.IO.FileStream mboxStream = null;
                 int indexRef;
                 string dirSaveDat;
 
@@ -2899,18 +2883,18 @@ namespace EMLConverter
                     {
                         // Result 0 means connected. 1, 2 and 3 choose the login, host or
                         // connection alert. Any failure then resets the UI and goes back a page.
-                        int strTempRet = Constants.class1Obj.ConnectImap(IMAPEmail, IMAPPass, IMAPHost, IMAPPort, ref objMailBeeDest, ref MailBeeDelimeterDest);
-                        if (strTempRet != 0)
+                        int iImapRet = Constants.class1Obj.ConnectImap(IMAPEmail, IMAPPass, IMAPHost, IMAPPort, ref objMailBeeDest, ref MailBeeDelimeterDest);
+                        if (iImapRet != 0)
                         {
-                            if (strTempRet == 1)
+                            if (iImapRet == 1)
                             {
                                 BeginInvokeOnMainThread(() => { IMAPLoginAlert(); });
                             }
-                            else if (strTempRet == 2)
+                            else if (iImapRet == 2)
                             {
                                 BeginInvokeOnMainThread(() => { IMAPTimeOutAlert(); });
                             }
-                            else if (strTempRet == 3)
+                            else if (iImapRet == 3)
                             {
                                 BeginInvokeOnMainThread(() => { IMAPAlert(); });
                             }
@@ -2948,7 +2932,7 @@ namespace EMLConverter
                         }
                     }
                 }
-                else if (iExportType == 9)//mbox export
+                else if (iExportType == 9)//Thunderbird export
                 {
                     
                     string strMboxPath = strDestFilePath;
@@ -3030,8 +3014,8 @@ namespace EMLConverter
                 }
                 // These writers are per item for format 8. They are reset here and then opened and
                 // closed inside the loop.
-                Tab1Writer = null;
-                debug = null;
+                mboxWriter = null;
+                mboxStream = null;
                 indexRef = 0;
 
                 BeginInvokeOnMainThread(() => { HideFirstProgressBar(); });
@@ -3054,7 +3038,7 @@ namespace EMLConverter
 
 
                     Aspose.Email.Storage.Mbox.MboxrdStorageWriter TBProfileMailStorageWriter = null;
-                    System.IO.FileStream debug2 = null;
+                    System.IO.FileStream tbFolderStream = null;
 
                     // The first character is the item flag added by GetSelectedItems: 1 for a
                     // folder, other values for a file.
@@ -3136,8 +3120,7 @@ namespace EMLConverter
 
                         if (iExportType == 0)
                         {
-                            int tempexp = Constants.class1Obj.FindOrAddPstFolder(itemName, ref folderInfo);
-                            if (tempexp == 1)
+                            if (Constants.class1Obj.FindOrAddPstFolder(itemName, ref folderInfo) == 1)
                             {
                                 indexRef = indexRef + 1;
                                 continue;
@@ -3147,7 +3130,7 @@ namespace EMLConverter
                         {
                             if (iExportType == 9)
                             {
-                                int iThunderbirdRet = Constants.class1Obj.OpenThunderbirdFolder(iNoTBProfileFlag, strDestFilePath, TBProfilePath, inputListFinRoot, indexRef, itemName, ref debug2, ref TBProfileMailStorageWriter);
+                                int iThunderbirdRet = Constants.class1Obj.OpenThunderbirdFolder(iNoTBProfileFlag, strDestFilePath, TBProfilePath, inputListFinRoot, indexRef, itemName, ref tbFolderStream, ref TBProfileMailStorageWriter);
                                 if (iThunderbirdRet == 1)
                                 {
                                     BeginInvokeOnMainThread(() => { MboxErrorAlert(); });
@@ -3216,8 +3199,7 @@ namespace EMLConverter
                                 // base.
                                 if (radioFlag == 0)
                                 {
-                                    string strTempDir = strDestFilePath;
-                                    strTempDir = strTempDir + ConstantsDll.ThreeNine + itemName;
+                                    string strTempDir = strDestFilePath + ConstantsDll.ThreeNine + itemName;
                                     try
                                     {
                                         System.IO.Directory.CreateDirectory(strTempDir);
@@ -3233,7 +3215,7 @@ namespace EMLConverter
                         }
                         if (iExportType == 8)
                         {
-                            if (Constants.class1Obj.OpenMboxForFolder(itemName, strDestFilePath, ref FL, ref FT, ref debug, ref Tab1Writer, TotFilesPerFolderCountList, indexRef) == 1)
+                            if (Constants.class1Obj.OpenMboxForFolder(itemName, strDestFilePath, ref FL, ref FT, ref mboxStream, ref mboxWriter, TotFilesPerFolderCountList, indexRef) == 1)
                             {
                                 BeginInvokeOnMainThread(() => { MboxErrorAlert(); });
                                 indexRef = indexRef + 1;
@@ -3258,35 +3240,35 @@ namespace EMLConverter
                                 // For a single file in PST, the name of its parent directory
                                 // becomes a PST subfolder. A file with no separator goes into the
                                 // SixFive folder. Existing subfolders are reused.
-                                int bTestsubDirInd = itemName.LastIndexOf(ConstantsDll.ThreeNine);
-                                if (bTestsubDirInd != -1)
+                                int sepInd = itemName.LastIndexOf(ConstantsDll.ThreeNine);
+                                if (sepInd != -1)
                                 {
-                                    string bTestItemName = itemName.Remove(bTestsubDirInd, itemName.Length - bTestsubDirInd);
-                                    bTestsubDirInd = bTestItemName.LastIndexOf(ConstantsDll.ThreeNine);
-                                    if (bTestsubDirInd != -1)
+                                    string parentDirName = itemName.Remove(sepInd, itemName.Length - sepInd);
+                                    sepInd = parentDirName.LastIndexOf(ConstantsDll.ThreeNine);
+                                    if (sepInd != -1)
                                     {
-                                        bTestItemName = bTestItemName.Substring(bTestsubDirInd + 1, bTestItemName.Length - bTestsubDirInd - 1);
+                                        parentDirName = parentDirName.Substring(sepInd + 1, parentDirName.Length - sepInd - 1);
                                     }
-                                    Aspose.Email.Storage.Pst.FolderInfo bTestfolderInfo = folderInfo.GetSubFolder(bTestItemName, true);
-                                    if (bTestfolderInfo == null)
+                                    Aspose.Email.Storage.Pst.FolderInfo existingSubFolder = folderInfo.GetSubFolder(parentDirName, true);
+                                    if (existingSubFolder == null)
                                     {
-                                        folderInfo = folderInfo.AddSubFolder(bTestItemName);
+                                        folderInfo = folderInfo.AddSubFolder(parentDirName);
                                     }
                                     else
                                     {
-                                        folderInfo = bTestfolderInfo;
+                                        folderInfo = existingSubFolder;
                                     }
                                 }
                                 else
                                 {
-                                    Aspose.Email.Storage.Pst.FolderInfo bTestfolderInfo = folderInfo.GetSubFolder(ConstantsDll.SixFive, true);
-                                    if (bTestfolderInfo == null)
+                                    Aspose.Email.Storage.Pst.FolderInfo existingSubFolder = folderInfo.GetSubFolder(ConstantsDll.SixFive, true);
+                                    if (existingSubFolder == null)
                                     {
                                         folderInfo = folderInfo.AddSubFolder(ConstantsDll.SixFive);
                                     }
                                     else
                                     {
-                                        folderInfo = bTestfolderInfo;
+                                        folderInfo = existingSubFolder;
                                     }
                                 }
                             }
@@ -3312,7 +3294,7 @@ namespace EMLConverter
                         }
                         else if (iExportType == 8)
                         {
-                            if(Constants.class1Obj.OpenMboxForFile(itemName, strDestFilePath, ref FL, ref FT, ref debug, ref Tab1Writer) == 1)
+                            if(Constants.class1Obj.OpenMboxForFile(itemName, strDestFilePath, ref FL, ref FT, ref mboxStream, ref mboxWriter) == 1)
                             {
 
                                 BeginInvokeOnMainThread(() => { MboxErrorAlert(); });
@@ -3339,19 +3321,19 @@ namespace EMLConverter
                             }
                         }
                     }
-                    int iBuggFixInt = 0;
+                    int iFileShareDivisor = 0;
                     // A folder listed with 0 files would divide by zero, so it is treated as 1.
                     // For example, a share of 15 over 3 files adds 5 per file.
                     if (TotFilesPerFolderCountList[indexRef] <= 0)
                     {
-                        iBuggFixInt = 1;
+                        iFileShareDivisor = 1;
                     }
                     else
                     {
-                        iBuggFixInt = TotFilesPerFolderCountList[indexRef];
+                        iFileShareDivisor = TotFilesPerFolderCountList[indexRef];
                     }
 
-                    IntermediateProgressValue = ProgressValue / iBuggFixInt;
+                    IntermediateProgressValue = ProgressValue / iFileShareDivisor;
 
                     foreach (string ifile in FilesInTheFolder)//loop to save in desired destination folder. 
                     {
@@ -3380,7 +3362,7 @@ namespace EMLConverter
                                     continue;
                                 }
                                 // Strips the last four characters, the dot and extension, so
-                                // "note.msg" becomes "note". If this throws, fName stays empty.
+                                // "note.eml" becomes "note". If this throws, fName stays empty.
                                 fName = fInfo.Name.Remove(fInfo.Name.Length - 4, 4);
                             }
                             catch (Exception)
@@ -3413,7 +3395,7 @@ namespace EMLConverter
                             Tab4FileStatusUpdateStr = ifile;
                             BeginInvokeOnMainThread(() => { Tab4FileStatusUpdate(); });
 
-                            Tab4CurXMLFileContactUpdateStr = iCurMsgFilesinFolderCount.ToString();
+                            Tab4ItemCountStatusUpdateStr = iCurMsgFilesinFolderCount.ToString();
                             BeginInvokeOnMainThread(() => { UpdateExportStatus(); });
 
                             IntermediateProgress = IntermediateProgress + IntermediateProgressValue;
@@ -3422,7 +3404,7 @@ namespace EMLConverter
 
                             Aspose.Email.MailMessage message = null;
                             Aspose.Email.Mapi.MapiMessage oMapiMessage = null;
-                            Aspose.Email.Mapi.IMapiMessageItem MapiMessageItem2 = null;
+                            Aspose.Email.Mapi.IMapiMessageItem mapiMessageItem = null;
 
                             try
                             {
@@ -3435,7 +3417,7 @@ namespace EMLConverter
                                 // because different converters below take different forms.
                                 message = Aspose.Email.MailMessage.Load(ifile);
                                 oMapiMessage = Aspose.Email.Mapi.MapiMessage.Load(ifile);
-                                MapiMessageItem2 = oMapiMessage.ToMapiMessageItem();
+                                mapiMessageItem = oMapiMessage.ToMapiMessageItem();
                             }
                             catch (Exception es)
                             {
@@ -3462,7 +3444,7 @@ namespace EMLConverter
 
                             // Distribution lists are written out as member lists for every format
                             // except ThirteenEight, which has its own branch below.
-                            if (MapiMessageItem2 is Aspose.Email.Mapi.MapiDistributionList && iExportType != ConstantsDll.ThirteenEight)
+                            if (mapiMessageItem is Aspose.Email.Mapi.MapiDistributionList && iExportType != ConstantsDll.ThirteenEight)
                             {
                                 bDistributionList = true;
                             }
@@ -3470,30 +3452,29 @@ namespace EMLConverter
 
                             if (bDistributionList == true)
                             {
-                                Aspose.Email.Mapi.MapiDistributionList mapDisList = MapiMessageItem2 as Aspose.Email.Mapi.MapiDistributionList;
+                                Aspose.Email.Mapi.MapiDistributionList mapDisList = mapiMessageItem as Aspose.Email.Mapi.MapiDistributionList;
                                 if (mapDisList != null)
                                 {
                                     string strFileBaseName = ToFileNameSegment(oMapiMessage.DisplayName);
-                                    string strDisplayName = strFileBaseName;
-                                    strDisplayName = strDestFilePath + "/" + strDisplayName + ConstantsDll.SixThree;
+                                    string strDLFilePath = strDestFilePath + "/" + strFileBaseName + ConstantsDll.SixThree;
 
-                                    int ibkString = 1;
-                                    while (System.IO.File.Exists(strDisplayName))
+                                    int iSuffix = 1;
+                                    while (System.IO.File.Exists(strDLFilePath))
                                     {
                                         // At most 500 numbered names are tried. After that the
                                         // last candidate is overwritten.
-                                        if (ibkString > 500)
+                                        if (iSuffix > 500)
                                         {
                                             break;
                                         }
-                                        strDisplayName = strDestFilePath + "/" + strFileBaseName + "_" + ibkString + ConstantsDll.SixThree;
-                                        ibkString = ibkString + 1;
+                                        strDLFilePath = strDestFilePath + "/" + strFileBaseName + "_" + iSuffix + ConstantsDll.SixThree;
+                                        iSuffix = iSuffix + 1;
                                     }
 
-                                    System.IO.File.WriteAllText(strDisplayName, ConstantsDll.strDContents, System.Text.Encoding.UTF8);
-                                    System.IO.File.AppendAllText(strDisplayName, ConstantsDll.TenTen);
+                                    System.IO.File.WriteAllText(strDLFilePath, ConstantsDll.strDContents, System.Text.Encoding.UTF8);
+                                    System.IO.File.AppendAllText(strDLFilePath, ConstantsDll.TenTen);
 
-                                    foreach (Aspose.Email.Mapi.MapiDistributionListMember nosMember2 in mapDisList.Members)
+                                    foreach (Aspose.Email.Mapi.MapiDistributionListMember member in mapDisList.Members)
                                     {
                                         // Type ThreeFour writes at most 5 members per list.
                                         if (strProductType == ConstantsDll.ThreeFour && iDLMemberCount >= 5)
@@ -3501,9 +3482,9 @@ namespace EMLConverter
                                             break;
                                         }
 
-                                        string szEmailAddr = ConstantsDll.szQuotes + nosMember2.DisplayName + ConstantsDll.szQuotes + ConstantsDll.szSep + ConstantsDll.szQuotes + nosMember2.EmailAddress + ConstantsDll.szQuotes;
-                                        System.IO.File.AppendAllText(strDisplayName, szEmailAddr);
-                                        System.IO.File.AppendAllText(strDisplayName, ConstantsDll.TenTen);
+                                        string szEmailAddr = ConstantsDll.szQuotes + member.DisplayName + ConstantsDll.szQuotes + ConstantsDll.szSep + ConstantsDll.szQuotes + member.EmailAddress + ConstantsDll.szQuotes;
+                                        System.IO.File.AppendAllText(strDLFilePath, szEmailAddr);
+                                        System.IO.File.AppendAllText(strDLFilePath, ConstantsDll.TenTen);
                                         iDLMemberCount++;
                                         iTotDLMemberCount++;
                                     }
@@ -3528,7 +3509,7 @@ namespace EMLConverter
                                     Log.WriteErrorLog(" " + strError + " in VC.Thread21");
                                 }
                             }
-                            else if (iExportType == 1 || iExportType == 2)//emm and eml
+                            else if (iExportType == 1 || iExportType == 2)//eml and emlx
                             {
                                 if (Constants.class1Obj.SaveEmlOrEmlx(oMapiMessage, message, iCurMsgFilesinFolderCount, fName, SelectedNamingCon, isDir, strDestFilePath, radioFlag, iExportType) == 0)
                                 {
@@ -3571,7 +3552,7 @@ namespace EMLConverter
                                     continue;
                                 }
                             }
-                            else if (iExportType == 7)//header
+                            else if (iExportType == 7)//pdf
                             {
                                 if (Constants.class1Obj.SavePdf(oMapiMessage, message, iCurMsgFilesinFolderCount, fName, SelectedNamingCon, isDir, strDestFilePath, radioFlag, bTab3PdfAttSaveFlag, bTab3PdfAttFlag) == 0)
                                 {
@@ -3599,10 +3580,10 @@ namespace EMLConverter
                                 // Write the MailMessage object.
                                 try
                                 {
-                                    // Tab1Writer is null if format 8 setup failed, and this branch
+                                    // mboxWriter is null if format 8 setup failed, and this branch
                                     // is then skipped by the continue above. After a failed write
                                     // it is disposed but not nulled.
-                                    Tab1Writer.WriteMessage(message);
+                                    mboxWriter.WriteMessage(message);
                                     iTotConvertedMsgFiles++;
                                     iCurConvertedMsgFilesPerFolder++;
                                 }
@@ -3611,9 +3592,9 @@ namespace EMLConverter
                                     string strError = string.Format("{0} exception caught", es);
                                     Log.WriteErrorLog(" " + strError + " in VC.Thread75");
 
-                                    if (Tab1Writer != null)
+                                    if (mboxWriter != null)
                                     {
-                                        Tab1Writer.Dispose();
+                                        mboxWriter.Dispose();
                                     }
                                 }
                             }
@@ -3659,38 +3640,38 @@ namespace EMLConverter
                             }
                             else if (iExportType == ConstantsDll.ThirteenEight)//vcf
                             {
-                                Aspose.Email.Mapi.MapiDistributionList mapDisList = MapiMessageItem2 as Aspose.Email.Mapi.MapiDistributionList;
+                                Aspose.Email.Mapi.MapiDistributionList mapDisList = mapiMessageItem as Aspose.Email.Mapi.MapiDistributionList;
                                 if (mapDisList != null)
                                 {
                                     string strFileBaseName = ToFileNameSegment(oMapiMessage.DisplayName);
-                                    string strDisplayName = strFileBaseName;
+                                    string strDLFilePath;
                                     {
-                                        strDisplayName = strDestFilePath + "/" + strDisplayName + ConstantsDll.SixThree;
+                                        strDLFilePath = strDestFilePath + "/" + strFileBaseName + ConstantsDll.SixThree;
 
-                                        int ibkString = 1;
-                                        while (System.IO.File.Exists(strDisplayName))
+                                        int iSuffix = 1;
+                                        while (System.IO.File.Exists(strDLFilePath))
                                         {
-                                            if (ibkString > 500)
+                                            if (iSuffix > 500)
                                             {
                                                 break;
                                             }
-                                            strDisplayName = strDestFilePath + "/" + strFileBaseName + "_" + ibkString + ConstantsDll.SixThree;
-                                            ibkString = ibkString + 1;
+                                            strDLFilePath = strDestFilePath + "/" + strFileBaseName + "_" + iSuffix + ConstantsDll.SixThree;
+                                            iSuffix = iSuffix + 1;
                                         }
 
-                                        System.IO.File.WriteAllText(strDisplayName, ConstantsDll.strDContents, System.Text.Encoding.UTF8);
-                                        System.IO.File.AppendAllText(strDisplayName, ConstantsDll.TenTen);
+                                        System.IO.File.WriteAllText(strDLFilePath, ConstantsDll.strDContents, System.Text.Encoding.UTF8);
+                                        System.IO.File.AppendAllText(strDLFilePath, ConstantsDll.TenTen);
 
-                                        foreach (Aspose.Email.Mapi.MapiDistributionListMember nosMember2 in mapDisList.Members)
+                                        foreach (Aspose.Email.Mapi.MapiDistributionListMember member in mapDisList.Members)
                                         {
                                             if (strProductType == ConstantsDll.ThreeFour && iDLMemberCount >= 5)
                                             {
                                                 break;
                                             }
 
-                                            string szEmailAddr = ConstantsDll.szQuotes + nosMember2.DisplayName + ConstantsDll.szQuotes + ConstantsDll.szSep + ConstantsDll.szQuotes + nosMember2.EmailAddress + ConstantsDll.szQuotes;
-                                            System.IO.File.AppendAllText(strDisplayName, szEmailAddr);
-                                            System.IO.File.AppendAllText(strDisplayName, ConstantsDll.TenTen);
+                                            string szEmailAddr = ConstantsDll.szQuotes + member.DisplayName + ConstantsDll.szQuotes + ConstantsDll.szSep + ConstantsDll.szQuotes + member.EmailAddress + ConstantsDll.szQuotes;
+                                            System.IO.File.AppendAllText(strDLFilePath, szEmailAddr);
+                                            System.IO.File.AppendAllText(strDLFilePath, ConstantsDll.TenTen);
                                             iDLMemberCount++;
                                             iTotDLMemberCount++;
                                         }
@@ -3802,24 +3783,24 @@ namespace EMLConverter
                     {
                         try
                         {
-                            if (debug != null)
+                            if (mboxStream != null)
                             {
-                                debug.Close();
-                                debug = null;
+                                mboxStream.Close();
+                                mboxStream = null;
                             }
-                            if (Tab1Writer != null)
+                            if (mboxWriter != null)
                             {
-                                Tab1Writer.Dispose();
-                                Tab1Writer = null;
+                                mboxWriter.Dispose();
+                                mboxWriter = null;
                             }
                         }
                         catch (Exception es)
                         {
                             string strError = string.Format("{0} exception caught", es);
                             Log.WriteErrorLog(" " + strError + " in VC.Thread76");
-                            if (Tab1Writer != null)
+                            if (mboxWriter != null)
                             {
-                                Tab1Writer.Dispose();
+                                mboxWriter.Dispose();
                             }
                         }
                     }
@@ -3835,24 +3816,24 @@ namespace EMLConverter
                 {
                     try
                     {
-                        if (debug != null)
+                        if (mboxStream != null)
                         {
-                            debug.Close();
-                            debug = null;
+                            mboxStream.Close();
+                            mboxStream = null;
                         }
-                        if (Tab1Writer != null)
+                        if (mboxWriter != null)
                         {
-                            Tab1Writer.Dispose();
-                            Tab1Writer = null;
+                            mboxWriter.Dispose();
+                            mboxWriter = null;
                         }
                     }
                     catch (Exception es)
                     {
                         string strError = string.Format("{0} exception caught", es);
                         Log.WriteErrorLog(" " + strError + " in VC.Thread77");
-                        if (Tab1Writer != null)
+                        if (mboxWriter != null)
                         {
-                            Tab1Writer.Dispose();
+                            mboxWriter.Dispose();
                         }
                     }
                 }
@@ -3917,30 +3898,30 @@ namespace EMLConverter
         {
             try
             {
-                int flag1 = FillDataforTab2();
-                if (flag1 == 1)
+                int iFillRet = FillDataforTab2();
+                if (iFillRet == 1)
                 {
                     BeginInvokeOnMainThread(() => { ShowAlert(); });
                     BeginInvokeOnMainThread(() => { Tab2StopBusyCursor(); });
-                    BeginInvokeOnMainThread(() => { Tab2UIStatusUpdatePostOLMScan(); });
+                    BeginInvokeOnMainThread(() => { Tab2UIStatusUpdatePostScan(); });
                 }
-                else if (flag1 == 2)
+                else if (iFillRet == 2)
                 {
                     BeginInvokeOnMainThread(() => { ShowAlertNoValidInput(); });
                     BeginInvokeOnMainThread(() => { Tab2StopBusyCursor(); });
-                    BeginInvokeOnMainThread(() => { Tab2UIStatusUpdatePostOLMScan(); });
+                    BeginInvokeOnMainThread(() => { Tab2UIStatusUpdatePostScan(); });
                 }
                 else
                 {
                     BeginInvokeOnMainThread(() => { Tab2StopBusyCursor(); });
                     BeginInvokeOnMainThread(() => { EnableNextButton(); });
-                    BeginInvokeOnMainThread(() => { Tab2UIStatusUpdatePostOLMScan(); });
+                    BeginInvokeOnMainThread(() => { Tab2UIStatusUpdatePostScan(); });
                 }
             }
             catch(Exception es)
             {
                 BeginInvokeOnMainThread(() => { Tab2StopBusyCursor(); });
-                BeginInvokeOnMainThread(() => { Tab2UIStatusUpdatePostOLMScan(); });
+                BeginInvokeOnMainThread(() => { Tab2UIStatusUpdatePostScan(); });
                 string strError = string.Format("{0} exception caught", es);
                 Log.WriteErrorLog(" " + strError + " in VC.bkThreadTab1Next_DoWork func");
             }
@@ -4007,7 +3988,7 @@ namespace EMLConverter
 
                 long Pid = 102;
                 long Nid = 101;
-                foreach (string nos in inputList)
+                foreach (string strInput in inputList)
                 {
                     if (Tab2StopFlag == 1)
                     {
@@ -4015,31 +3996,31 @@ namespace EMLConverter
                     }
 
                     // The FiveSeven suffix added in Tab1AddFolderClick marks a folder entry.
-                    if (nos.EndsWith(ConstantsDll.FiveSeven, StringComparison.Ordinal))//For folder
+                    if (strInput.EndsWith(ConstantsDll.FiveSeven, StringComparison.Ordinal))//For folder
                     {
                         string subDir = "";
                         string root = "";
-                        int bCheck = nos.Length;
+                        int iLen = strInput.Length;
                         // Removes the two-character suffix to recover the real folder path.
-                        string bikNoEnding = nos.Remove(bCheck - 2);
-                        int subDirInd = bikNoEnding.LastIndexOf(ConstantsDll.ThreeNine);
+                        string strFolderPath = strInput.Remove(iLen - 2);
+                        int subDirInd = strFolderPath.LastIndexOf(ConstantsDll.ThreeNine);
 
-                        bCheck = bikNoEnding.Length;
+                        iLen = strFolderPath.Length;
                         // A path ending in "/" would give an empty last segment. The slash is
                         // dropped so subDir is the folder's own name.
-                        if (subDirInd == bCheck - 1)//dirname ends with /
+                        if (subDirInd == iLen - 1)//dirname ends with /
                         {
-                            bikNoEnding = bikNoEnding.Remove(subDirInd, 1);
-                            subDirInd = bikNoEnding.LastIndexOf(ConstantsDll.ThreeNine);
+                            strFolderPath = strFolderPath.Remove(subDirInd, 1);
+                            subDirInd = strFolderPath.LastIndexOf(ConstantsDll.ThreeNine);
                         }
                         // With no separator, subDir and root stay empty.
                         if (subDirInd != -1)
                         {
-                            subDir = bikNoEnding.Substring(subDirInd + 1);
-                            root = bikNoEnding.Substring(0, subDirInd);
+                            subDir = strFolderPath.Substring(subDirInd + 1);
+                            root = strFolderPath.Substring(0, subDirInd);
                         }
-                        int MsgFileCount = Constants.class1Obj.getMsgFileCountInDir(bikNoEnding);
-                        Node n = new Node(bikNoEnding + " (" + MsgFileCount + ")", subDir, root, Pid, Nid, 1, 0, MsgFileCount, bikNoEnding);
+                        int MsgFileCount = Constants.class1Obj.getMsgFileCountInDir(strFolderPath);
+                        Node n = new Node(strFolderPath + " (" + MsgFileCount + ")", subDir, root, Pid, Nid, 1, 0, MsgFileCount, strFolderPath);
                         if (n == null)
                         {
                             var alert = new NSAlert()
@@ -4050,7 +4031,7 @@ namespace EMLConverter
                             };
 
                             alert.RunModal();
-                            Log.WriteErrorLog("FileInfo: " + bikNoEnding + " Memory allocation error in VC.FillDataForTab2-1 func");
+                            Log.WriteErrorLog("FileInfo: " + strFolderPath + " Memory allocation error in VC.FillDataForTab2-1 func");
                             return 1;
                         }
                         
@@ -4062,10 +4043,10 @@ namespace EMLConverter
                         // Only this folder's direct files are added here. getDir1 adds the counts
                         // of the subfolders.
                         iTotMsgFilesCount = iTotMsgFilesCount + MsgFileCount;
-                        new getDir(getDir1).Invoke(bikNoEnding, subDir, root, ref Pid, n);
+                        new getDir(getDir1).Invoke(strFolderPath, subDir, root, ref Pid, n);
                         if (n == null)
                         {
-                            Log.WriteErrorLog("Null reference for " + bikNoEnding + " in VC.FillDataForTab2-4 func");
+                            Log.WriteErrorLog("Null reference for " + strFolderPath + " in VC.FillDataForTab2-4 func");
                         }
                         // The node is added and the tree refreshed on the main thread after each
                         // top-level input, so the outline fills in while the scan runs.
@@ -4073,7 +4054,7 @@ namespace EMLConverter
                     }
                     else //For File
                     {
-                        Node n = new Node(nos, nos, nos, Pid, Nid, 2, 0, 1, nos);
+                        Node n = new Node(strInput, strInput, strInput, Pid, Nid, 2, 0, 1, strInput);
                         if (n == null)
                         {
                             var alert = new NSAlert()
@@ -4114,9 +4095,7 @@ namespace EMLConverter
         {
             try
             {
-                int root_length = root.Length;
-
-                return file.Remove(0, root_length + 1).Split('/');
+                return file.Remove(0, root.Length + 1).Split('/');
             }
             catch(Exception es)
             {
@@ -4130,7 +4109,7 @@ namespace EMLConverter
         /// parent. Pid is passed by ref so Pids stay unique across the whole tree. All children of
         /// one call share the parent id tempPid.
         /// </summary>
-        public void getDir1(string dir, string root, string superRoot, ref long Pid, Node nn)
+        public void getDir1(string dir, string root, string superRoot, ref long Pid, Node parentNode)
         {
             try
             {
@@ -4140,15 +4119,15 @@ namespace EMLConverter
                     return;
                 }
                 long tempPid = Pid;
-                foreach (string strInc in dirs)
+                foreach (string strSubDir in dirs)
                 {
-                    Tab2StatusUpdateStr = strInc;
+                    Tab2StatusUpdateStr = strSubDir;
                     // The label is updated from a shared field, so a slow main thread may show a
                     // later folder than the one queued.
                     BeginInvokeOnMainThread(() => { Tab2ScanInProgressStatusUpdate(); });
-                    int MsgFileCount = Constants.class1Obj.getMsgFileCountInDir(strInc);
+                    int MsgFileCount = Constants.class1Obj.getMsgFileCountInDir(strSubDir);
                     iTotMsgFilesCount = iTotMsgFilesCount + MsgFileCount;
-                    var info = new System.IO.DirectoryInfo(strInc);
+                    var info = new System.IO.DirectoryInfo(strSubDir);
                     Pid = Pid + 1;
                     Node n = new Node((info.Name + " (" + MsgFileCount + ")"), root + ConstantsDll.ThreeNine + info.Name, superRoot, Pid, tempPid, 1, 0, MsgFileCount, info.Name);
                     if (n == null)
@@ -4165,9 +4144,9 @@ namespace EMLConverter
                         return;
                     }
                     n.State = 2;
-                    n.Parent = nn;
-                    getDir1(strInc, root + ConstantsDll.ThreeNine + info.Name, superRoot, ref Pid, n);
-                    nn.leaf.Add(n);
+                    n.Parent = parentNode;
+                    getDir1(strSubDir, root + ConstantsDll.ThreeNine + info.Name, superRoot, ref Pid, n);
+                    parentNode.leaf.Add(n);
                 }
             }
             catch(Exception es)
@@ -4177,7 +4156,7 @@ namespace EMLConverter
             }
         }
 
-        public void Tab2UIStatusUpdatePostOLMScan()
+        public void Tab2UIStatusUpdatePostScan()
         {
             try
             {
@@ -4194,7 +4173,7 @@ namespace EMLConverter
             catch(Exception es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in VC.Tab2UIStatusUpdatePostOLMScan func");
+                Log.WriteErrorLog(" " + strError + " in VC.Tab2UIStatusUpdatePostScan func");
             }
         }
 
