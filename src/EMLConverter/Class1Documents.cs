@@ -159,8 +159,7 @@ namespace EMLConverter
         /// </summary>
         private string[] GetBodyLines(Aspose.Email.MailMessage message)
         {
-            string strBody = message.Body ?? "";
-            return strBody.Replace("\r\n", "\n").Replace('\r', '\n').TrimEnd('\n').Split('\n');
+            return (message.Body ?? "").Replace("\r\n", "\n").Replace('\r', '\n').TrimEnd('\n').Split('\n');
         }
 
         /// <summary>

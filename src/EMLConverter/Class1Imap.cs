@@ -26,7 +26,7 @@ namespace EMLConverter
                 catch (Exception es)
                 {
                     string strError = string.Format("{0} exception caught", es);
-                    Log.WriteErrorLog(" " + strError + " in C1.Three00");
+                    Log.WriteErrorLog(" " + strError + " in C1.ConnectImap00");
                 }
                 objImap = null;
             }
@@ -46,7 +46,7 @@ namespace EMLConverter
             catch (Exception es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Three01");
+                Log.WriteErrorLog(" " + strError + " in C1.ConnectImap01");
                 return 3;
             }
 
@@ -111,7 +111,7 @@ namespace EMLConverter
                 catch (Exception es)
                 {
                     string strError = string.Format("{0} exception caught", es);
-                    Log.WriteErrorLog(" " + strError + " in C1.Twenty01");
+                    Log.WriteErrorLog(" " + strError + " in C1.CreateImapFolder01");
                     return 1;
                 }
             }
@@ -132,7 +132,7 @@ namespace EMLConverter
             catch (Exception es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Twenty02");
+                Log.WriteErrorLog(" " + strError + " in C1.CreateImapFolder02");
             }
             return 1;
         }
@@ -156,7 +156,7 @@ namespace EMLConverter
             catch (Exception es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Forteen01");
+                Log.WriteErrorLog(" " + strError + " in C1.UploadImapMessage01");
                 return 1;
             }
             if (mimeMessage == null)
@@ -174,12 +174,12 @@ namespace EMLConverter
             {
                 bDropped = true;
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Forteen02");
+                Log.WriteErrorLog(" " + strError + " in C1.UploadImapMessage02");
             }
             catch (Exception es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Forteen03");
+                Log.WriteErrorLog(" " + strError + " in C1.UploadImapMessage03");
             }
 
             if (bDropped == false && objImap.IsLoggedIn)
@@ -206,7 +206,7 @@ namespace EMLConverter
             catch (Exception es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Forteen04");
+                Log.WriteErrorLog(" " + strError + " in C1.UploadImapMessage04");
             }
             return 1;
         }
@@ -224,13 +224,13 @@ namespace EMLConverter
             {
                 // host not found, connection refused or timed out
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Three02");
+                Log.WriteErrorLog(" " + strError + " in C1.ConnectAndLogin02");
                 return 2;
             }
             catch (Exception es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Three03");
+                Log.WriteErrorLog(" " + strError + " in C1.ConnectAndLogin03");
                 return 3;
             }
 
@@ -242,19 +242,19 @@ namespace EMLConverter
             catch (MailBee.MailBeeLoginBadCredentialsException es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Three04");
+                Log.WriteErrorLog(" " + strError + " in C1.ConnectAndLogin04");
                 iRet = 1;
             }
             catch (MailBee.MailBeeConnectionException es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Three05");
+                Log.WriteErrorLog(" " + strError + " in C1.ConnectAndLogin05");
                 iRet = 2;
             }
             catch (Exception es)
             {
                 string strError = string.Format("{0} exception caught", es);
-                Log.WriteErrorLog(" " + strError + " in C1.Three06");
+                Log.WriteErrorLog(" " + strError + " in C1.ConnectAndLogin06");
                 iRet = 3;
             }
 
@@ -267,7 +267,7 @@ namespace EMLConverter
                 catch (Exception es)
                 {
                     string strError = string.Format("{0} exception caught", es);
-                    Log.WriteErrorLog(" " + strError + " in C1.Three07");
+                    Log.WriteErrorLog(" " + strError + " in C1.ConnectAndLogin07");
                     iRet = 3;
                 }
             }
@@ -281,7 +281,7 @@ namespace EMLConverter
                 catch (Exception es)
                 {
                     string strError = string.Format("{0} exception caught", es);
-                    Log.WriteErrorLog(" " + strError + " in C1.Three08");
+                    Log.WriteErrorLog(" " + strError + " in C1.ConnectAndLogin08");
                 }
             }
             return iRet;

@@ -12,11 +12,8 @@ namespace EMLConverter
     /// </summary>
     public class Tab2TableDelegate : NSOutlineViewDelegate
     {
-        private readonly Tab2TableDataSource DataSource;
-
         public Tab2TableDelegate(Tab2TableDataSource datasource)
         {
-            DataSource = datasource;
         }
 
         public override NSView GetView(NSOutlineView outlineView, NSTableColumn tableColumn, NSObject item)

@@ -517,7 +517,7 @@ namespace AppKit
         public void BeginSheet(NSWindow sheetWindow, Action<NSModalResponse> handler)
         {
             nint answer = Host.ShowAlert(this);
-            if (handler != null) Host.Post(() => handler((NSModalResponse)(long)answer));
+            if (handler != null) Host.Post(() => handler((NSModalResponse)answer));
         }
 
         internal string[] ButtonTitles => buttons.Count == 0 ? new[] { "OK" } : buttons.Select(b => b.Title).ToArray();

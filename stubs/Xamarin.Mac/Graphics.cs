@@ -1,6 +1,5 @@
 // Stand-in for the macOS host (CoreGraphics, CoreAnimation): geometry and colours as plain values.
 // Nothing is drawn.
-using System;
 
 namespace CoreGraphics
 {
