@@ -54,18 +54,14 @@ namespace MacMBoxExport
 	{
 		void bkThreadTab4Next_DoWork(object sender, DoWorkEventArgs eArgs)
 		{
-			string buf1 = "\n\n";
-			string buf2 = "----------------------------------------------";
-			string buf3 = "Start Date & Time : "+System.DateTime.Now.ToString();
-			string buf4 = "----------------------------------------------";
-			string buf5 = "\n";
+			string strStartLine = "Start Date & Time : "+System.DateTime.Now.ToString();
 			try
 			{
-				Log.WriteLog(buf1);
-				Log.WriteLog(buf2);
-				Log.WriteLog(buf3);
-				Log.WriteLog(buf4);
-				Log.WriteLog(buf5);
+				Log.WriteLog("\n\n");
+				Log.WriteLog("----------------------------------------------");
+				Log.WriteLog(strStartLine);
+				Log.WriteLog("----------------------------------------------");
+				Log.WriteLog("\n");
 			}
 			catch (Exception e)
 			{
@@ -83,7 +79,7 @@ namespace MacMBoxExport
 				ThreadInitializaion();
 
 				System.DateTime today = System.DateTime.Now;
-				string[] arr = today.GetDateTimeFormats();
+				string[] dateTimeFormats = today.GetDateTimeFormats();
 
 				FolderInfo fldInfo1 = null;
 				FolderInfo root = null;
@@ -93,7 +89,7 @@ namespace MacMBoxExport
 
 				if (iExportType == 0)
 				{
-					string strDateTimeString = arr[15];
+					string strDateTimeString = dateTimeFormats[15];
 
 					string PSTFile = strDestFilePath + "/" + strDateTimeString + "_TalsaTix.pst";
 					int iPSTCount = 1;
@@ -129,8 +125,7 @@ namespace MacMBoxExport
 					{
 						if (inputListFin.Count > 0)
 						{
-							int imapPort = 993;
-							imapPort = int.Parse(IMAPPort);
+							int imapPort = int.Parse(IMAPPort);
 							try
 							{
 								imapClient = new ImapClient(IMAPHost, imapPort, IMAPEmail, IMAPPass);
@@ -242,7 +237,7 @@ namespace MacMBoxExport
 						return;
 					}
 
-					string strDateTimeString = arr[15];
+					string strDateTimeString = dateTimeFormats[15];
 
 					strDestFilePath = "TalsaTix_" + strDateTimeString;
 
@@ -260,9 +255,7 @@ namespace MacMBoxExport
 
 				if (iExportType == 9)
 				{
-					string sPath="";
-
-					sPath = FindThunderbirdPath();
+					string sPath = FindThunderbirdPath();
 					if (sPath=="Not Found")
 					{
 						sPath=strDestFilePath;
@@ -280,7 +273,7 @@ namespace MacMBoxExport
 							}
 							else
 							{
-								string strDateTimeString = arr[15];
+								string strDateTimeString = dateTimeFormats[15];
 
 
 								string tmpTBProfilePath = TBProfilePath;
@@ -303,13 +296,13 @@ namespace MacMBoxExport
 								{
 									try
 									{
-										string mboxFile3;
+										string rootMboxFile;
 
-										mboxFile3 = tmpTBProfilePath + "/" + "TalsaTix_" + strDateTimeString;
+										rootMboxFile = tmpTBProfilePath + "/" + "TalsaTix_" + strDateTimeString;
 
 										try
 										{
-											mbx = new MboxrdStorageWriter(new FileStream(mboxFile3, FileMode.Create, FileAccess.Write), false);
+											mbx = new MboxrdStorageWriter(new FileStream(rootMboxFile, FileMode.Create, FileAccess.Write), false);
 
 										}
 										catch (Exception e)
@@ -610,8 +603,7 @@ namespace MacMBoxExport
 							}
 							else if (iExportType == 10)
 							{
-								string tmpSaveFolder = strDestFilePath;
-								tmpSaveFolder = tmpSaveFolder + "/" + subFolderName;
+								string tmpSaveFolder = strDestFilePath + "/" + subFolderName;
 
 								try
 								{
@@ -628,8 +620,7 @@ namespace MacMBoxExport
 							{
 								if (radioFlag == 0)
 								{
-									string tmpSaveFolder = strDestFilePath;
-									tmpSaveFolder = tmpSaveFolder + "/" + subFolderName;
+									string tmpSaveFolder = strDestFilePath + "/" + subFolderName;
 									try
 									{
 										System.IO.Directory.CreateDirectory(tmpSaveFolder);
@@ -675,16 +666,15 @@ namespace MacMBoxExport
 							{
 								try
 								{
-									int subfl=0;
+									int subFilecnt=0;
 									if(tmpMboxFile.Length>250){
-										string subTmpMbxFilePath = "";
-										subTmpMbxFilePath=tmpMboxFile.Remove(250,tmpMboxFile.Length-250);
+										string subTmpMbxFilePath=tmpMboxFile.Remove(250,tmpMboxFile.Length-250);
 										tmpMboxFile=subTmpMbxFilePath;
 										tmpMboxFile+=".mbox";
-										subfl=0;
+										subFilecnt=0;
 										while(File.Exists(tmpMboxFile)){
-											tmpMboxFile=subTmpMbxFilePath+"_"+subfl.ToString()+".mbox";
-											subfl++;
+											tmpMboxFile=subTmpMbxFilePath+"_"+subFilecnt.ToString()+".mbox";
+											subFilecnt++;
 										}
 									}
 
@@ -830,14 +820,14 @@ namespace MacMBoxExport
 								int iRootDel = strDisplayName.LastIndexOf("/");
 								if (iRootDel != -1)
 								{
-									string csvFileName = strDisplayName.Remove(iRootDel, strDisplayName.Length - iRootDel);
-									iRootDel = csvFileName.LastIndexOf("/");
+									string msgFldName = strDisplayName.Remove(iRootDel, strDisplayName.Length - iRootDel);
+									iRootDel = msgFldName.LastIndexOf("/");
 									if (iRootDel != -1)
 									{
-										csvFileName = csvFileName.Substring(iRootDel + 1, csvFileName.Length - iRootDel -1);
+										msgFldName = msgFldName.Substring(iRootDel + 1, msgFldName.Length - iRootDel -1);
 									}
-									strCSVFile = strDestFilePath + "/" + csvFileName + "/TalsaTix.csv";
-									strAttFolderName = strDestFilePath + "/" + csvFileName + "/Attachments";
+									strCSVFile = strDestFilePath + "/" + msgFldName + "/TalsaTix.csv";
+									strAttFolderName = strDestFilePath + "/" + msgFldName + "/Attachments";
 									try
 									{
 										System.IO.Directory.CreateDirectory(strAttFolderName);
@@ -850,11 +840,11 @@ namespace MacMBoxExport
 										if (!File.Exists(strCSVFile))
 										{
 											int iCsvNameCount = 1;
-											bool bFlagJump = true;
-											while (bFlagJump)
+											bool bFileExists = true;
+											while (bFileExists)
 											{
 												strCSVFile = strDestFilePath + "/TalsaTix_" + iCsvNameCount.ToString() + ".csv";
-												bFlagJump = File.Exists(strCSVFile);
+												bFileExists = File.Exists(strCSVFile);
 												iCsvNameCount++;
 											}
 										}
@@ -868,11 +858,11 @@ namespace MacMBoxExport
 									if (!File.Exists(strCSVFile))
 									{
 										int iCsvNameCount = 1;
-										bool bFlagJump = true;
-										while (bFlagJump)
+										bool bFileExists = true;
+										while (bFileExists)
 										{
 											strCSVFile = strDestFilePath + "/TalsaTix_" + iCsvNameCount.ToString() + ".csv";
-											bFlagJump = File.Exists(strCSVFile);
+											bFileExists = File.Exists(strCSVFile);
 											iCsvNameCount++;
 										}
 									}
@@ -888,11 +878,11 @@ namespace MacMBoxExport
 								if (!File.Exists(strCSVFile))
 								{
 									int iCsvNameCount = 1;
-									bool bFlagJump = true;
-									while (bFlagJump)
+									bool bFileExists = true;
+									while (bFileExists)
 									{
 										strCSVFile = strDestFilePath + "/TalsaTix_" + iCsvNameCount.ToString() + ".csv";
-										bFlagJump = File.Exists(strCSVFile);
+										bFileExists = File.Exists(strCSVFile);
 										iCsvNameCount++;
 									}
 								}
@@ -925,27 +915,26 @@ namespace MacMBoxExport
 										tmpMboxFile = strDestFilePath + "/TalsaTix.mbox";
 										if (!File.Exists(tmpMboxFile))
 										{
-											int iCsvNameCount = 1;
-											bool bFlagJump = true;
-											while (bFlagJump)
+											int iMboxNameCount = 1;
+											bool bFileExists = true;
+											while (bFileExists)
 											{
-												tmpMboxFile = strDestFilePath + "/TalsaTix_" + iCsvNameCount.ToString() + ".mbox";
-												bFlagJump = File.Exists(tmpMboxFile);
-												iCsvNameCount++;
+												tmpMboxFile = strDestFilePath + "/TalsaTix_" + iMboxNameCount.ToString() + ".mbox";
+												bFileExists = File.Exists(tmpMboxFile);
+												iMboxNameCount++;
 											}
 										}
 									}
 									try
 									{
 										if(tmpMboxFile.Length>250){
-											string subTmpMbxFilePath = "";
-											subTmpMbxFilePath=tmpMboxFile.Remove(250,tmpMboxFile.Length-250);
+											string subTmpMbxFilePath=tmpMboxFile.Remove(250,tmpMboxFile.Length-250);
 											tmpMboxFile=subTmpMbxFilePath;
 											tmpMboxFile+=".mbox";
-											int subfl=0;
+											int subFilecnt=0;
 											while(File.Exists(tmpMboxFile)){
-												tmpMboxFile=subTmpMbxFilePath+"_"+subfl.ToString()+".mbox";
-												subfl++;
+												tmpMboxFile=subTmpMbxFilePath+"_"+subFilecnt.ToString()+".mbox";
+												subFilecnt++;
 											}
 										}
 
@@ -1026,17 +1015,17 @@ namespace MacMBoxExport
 								break;
 							}
 
-							FileInfo f;
+							FileInfo msgFileInfo;
 							string msgFileName="";
 							try
 							{
-								f = new FileInfo(strCurMsgFileName);	// to get the msg file name without extension
-								if (f.Length <= 0)
+								msgFileInfo = new FileInfo(strCurMsgFileName);	// to get the msg file name without extension
+								if (msgFileInfo.Length <= 0)
 								{
 									continue;
 								}
 
-								msgFileName = f.Name.Remove(f.Name.Length - 4, 4);
+								msgFileName = msgFileInfo.Name.Remove(msgFileInfo.Name.Length - 4, 4);
 
 							}
 							catch (Exception)
@@ -1243,8 +1232,7 @@ namespace MacMBoxExport
 								try
 								{
 									if(strDest.Length>250){
-										string subFileName = "";
-										subFileName=strDest.Remove(250,strDest.Length-250);
+										string subFileName=strDest.Remove(250,strDest.Length-250);
 										strDest=subFileName;
 										strDest+=".msg";
 										int subFilecnt=0;
@@ -1353,8 +1341,7 @@ namespace MacMBoxExport
 								try
 								{
 									if(strDest.Length>250){
-										string subFileName = "";
-										subFileName=strDest.Remove(250,strDest.Length-250);
+										string subFileName=strDest.Remove(250,strDest.Length-250);
 										strDest=subFileName;
 										strDest+=".msg";
 										int subFilecnt=0;
@@ -1466,8 +1453,7 @@ namespace MacMBoxExport
 									try
 									{
 										if(strDest.Length>250){
-											string subFileName = "";
-											subFileName=strDest.Remove(250,strDest.Length-250);
+											string subFileName=strDest.Remove(250,strDest.Length-250);
 											strDest=subFileName;
 											strDest+=".mht";
 											int subFilecnt=0;
@@ -1603,8 +1589,7 @@ namespace MacMBoxExport
 										try
 										{
 											if(strDest.Length>250){
-												string subFileName = "";
-												subFileName=strDest.Remove(250,strDest.Length-250);
+												string subFileName=strDest.Remove(250,strDest.Length-250);
 												strDest=subFileName;
 												strDest+=".html";
 												int subFilecnt=0;
@@ -1781,10 +1766,10 @@ namespace MacMBoxExport
 										{
 											if (eml.From.ToString().Length>0)
 											{
-												string tempCCx = eml.From.ToString();
-												tempCCx = tempCCx.Replace("<","");
-												tempCCx = tempCCx.Replace(">","");
-												htmlString = htmlString + "<b>From : " + tempCCx + "</b><br />";
+												string addrText = eml.From.ToString();
+												addrText = addrText.Replace("<","");
+												addrText = addrText.Replace(">","");
+												htmlString = htmlString + "<b>From : " + addrText + "</b><br />";
 											}
 										}
 										catch (Exception e)
@@ -1797,10 +1782,10 @@ namespace MacMBoxExport
 										{
 											if (eml.To.ToString().Length>0)
 											{
-												string tempCCx = eml.To.ToString();
-												tempCCx = tempCCx.Replace("<","");
-												tempCCx = tempCCx.Replace(">","");
-												htmlString = htmlString + "<b>To : " + tempCCx + "</b><br />";
+												string addrText = eml.To.ToString();
+												addrText = addrText.Replace("<","");
+												addrText = addrText.Replace(">","");
+												htmlString = htmlString + "<b>To : " + addrText + "</b><br />";
 											}
 										}
 										catch (Exception e)
@@ -1813,10 +1798,10 @@ namespace MacMBoxExport
 										{
 											if (eml.CC.Count > 0)
 											{
-												string tempCCx = eml.CC.ToString();
-												tempCCx=tempCCx.Replace("<","");
-												tempCCx=tempCCx.Replace(">","");
-												htmlString = htmlString + "<b>Cc : " + tempCCx + "</b><br />";
+												string addrText = eml.CC.ToString();
+												addrText=addrText.Replace("<","");
+												addrText=addrText.Replace(">","");
+												htmlString = htmlString + "<b>Cc : " + addrText + "</b><br />";
 											}
 										}
 										catch (Exception e)
@@ -1829,10 +1814,10 @@ namespace MacMBoxExport
 										{
 											if (eml.Bcc.Count > 0)
 											{
-												string tempCCx = eml.Bcc.ToString();
-												tempCCx = tempCCx.Replace("<","");
-												tempCCx = tempCCx.Replace(">","");
-												htmlString = htmlString + "<b>BCc : " + tempCCx + "</b><br />";
+												string addrText = eml.Bcc.ToString();
+												addrText = addrText.Replace("<","");
+												addrText = addrText.Replace(">","");
+												htmlString = htmlString + "<b>BCc : " + addrText + "</b><br />";
 											}
 										}
 										catch (Exception e)
@@ -1859,7 +1844,7 @@ namespace MacMBoxExport
 
 										if (strAttFiles.Length>0)
 										{
-											htmlString = htmlString + "<b>Attachment : " + strAttFiles.ToString() + "</b><br />";
+											htmlString = htmlString + "<b>Attachment : " + strAttFiles + "</b><br />";
 										}
 
 										htmlString += "\r\n";
@@ -1939,7 +1924,7 @@ namespace MacMBoxExport
 									AttachFldPath = AttachFldPath + "/";
 								}
 
-								string tempPathFlakePDFFileName=string.Empty;
+								string tempHtmlFileName=string.Empty;
 
 								try
 								{
@@ -2018,8 +2003,7 @@ namespace MacMBoxExport
 									try
 									{
 										if(strDest.Length>250){
-											string subFileName = "";
-											subFileName=strDest.Remove(250,strDest.Length-250);
+											string subFileName=strDest.Remove(250,strDest.Length-250);
 											strDest=subFileName;
 											strDest+=".html";
 											int subFilecnt=0;
@@ -2045,7 +2029,7 @@ namespace MacMBoxExport
 									}
 									else
 									{
-										strDest = strDestFilePath + "/" + (strMsgDateFileName).ToString() + ".html";
+										strDest = strDestFilePath + "/" + strMsgDateFileName + ".html";
 									}
 
 									string htmlFileName = strDest;
@@ -2177,10 +2161,10 @@ namespace MacMBoxExport
 									{
 										if (eml.From.ToString().Length>0)
 										{
-											string tempCCx = eml.From.ToString();
-											tempCCx = tempCCx.Replace("<","");
-											tempCCx = tempCCx.Replace(">","");
-											htmlString = htmlString + "<b>From : " + tempCCx + "</b><br />";
+											string addrText = eml.From.ToString();
+											addrText = addrText.Replace("<","");
+											addrText = addrText.Replace(">","");
+											htmlString = htmlString + "<b>From : " + addrText + "</b><br />";
 										}
 									}
 									catch (Exception e)
@@ -2193,10 +2177,10 @@ namespace MacMBoxExport
 									{
 										if (eml.To.ToString().Length>0)
 										{
-											string tempCCx = eml.To.ToString();
-											tempCCx = tempCCx.Replace("<","");
-											tempCCx = tempCCx.Replace(">","");
-											htmlString = htmlString + "<b>To : " + tempCCx + "</b><br />";
+											string addrText = eml.To.ToString();
+											addrText = addrText.Replace("<","");
+											addrText = addrText.Replace(">","");
+											htmlString = htmlString + "<b>To : " + addrText + "</b><br />";
 										}
 									}
 									catch (Exception e)
@@ -2209,10 +2193,10 @@ namespace MacMBoxExport
 									{
 										if (eml.CC.Count > 0)
 										{
-											string tempCCx = eml.CC.ToString();
-											tempCCx=tempCCx.Replace("<","");
-											tempCCx=tempCCx.Replace(">","");
-											htmlString = htmlString + "<b>Cc : " + tempCCx + "</b><br />";
+											string addrText = eml.CC.ToString();
+											addrText=addrText.Replace("<","");
+											addrText=addrText.Replace(">","");
+											htmlString = htmlString + "<b>Cc : " + addrText + "</b><br />";
 										}
 									}
 									catch (Exception e)
@@ -2225,10 +2209,10 @@ namespace MacMBoxExport
 									{
 										if (eml.Bcc.Count > 0)
 										{
-											string tempCCx = eml.Bcc.ToString();
-											tempCCx = tempCCx.Replace("<","");
-											tempCCx = tempCCx.Replace(">","");
-											htmlString = htmlString + "<b>BCc : " + tempCCx + "</b><br />";
+											string addrText = eml.Bcc.ToString();
+											addrText = addrText.Replace("<","");
+											addrText = addrText.Replace(">","");
+											htmlString = htmlString + "<b>BCc : " + addrText + "</b><br />";
 										}
 									}
 									catch (Exception e)
@@ -2255,7 +2239,7 @@ namespace MacMBoxExport
 
 									if (strAttFiles2.Length>0)
 									{
-										htmlString = htmlString + "<b>Attachment : " + strAttFiles2.ToString() + "</b><br />";
+										htmlString = htmlString + "<b>Attachment : " + strAttFiles2 + "</b><br />";
 									}
 
 									htmlString += "\r\n";
@@ -2305,8 +2289,7 @@ namespace MacMBoxExport
 									try
 									{
 										if(pdfFileName.Length>250){
-											string subFileName = "";
-											subFileName=pdfFileName.Remove(250,pdfFileName.Length-250);
+											string subFileName=pdfFileName.Remove(250,pdfFileName.Length-250);
 											pdfFileName=subFileName;
 											pdfFileName+=".pdf";
 											int subFilecnt=0;
@@ -2337,8 +2320,8 @@ namespace MacMBoxExport
 
 									try
 									{
-										MemoryStream fileStreamX = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(htmlString));
-										System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(fileStreamX);
+										MemoryStream htmlStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(htmlString));
+										System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(htmlStream);
 										streamWriter.Write(htmlString);
 										streamWriter.Flush();
 
@@ -2346,7 +2329,7 @@ namespace MacMBoxExport
 										htmlLoadOptions.PreserveIncludePictureField = true;
 										htmlLoadOptions.ResourceLoadingCallback = new HTMLCallBack();
 
-										Aspose.Words.Document word_document = new Aspose.Words.Document(fileStreamX, htmlLoadOptions);
+										Aspose.Words.Document word_document = new Aspose.Words.Document(htmlStream, htmlLoadOptions);
 										word_document.Save(pdfFileName, Aspose.Words.SaveFormat.Pdf);
 									}
 									catch (Exception e)
@@ -2369,10 +2352,10 @@ namespace MacMBoxExport
 
 											foreach (string file in Directory.EnumerateFiles(AttachFldPath, "*.*", SearchOption.TopDirectoryOnly))
 											{
-												FileInfo fileNameX = new FileInfo(file);
+												FileInfo attFileInfo = new FileInfo(file);
 												byte[] fileBytes = System.IO.File.ReadAllBytes(file);
-												iText.Kernel.Pdf.Filespec.PdfFileSpec fileinfo = iText.Kernel.Pdf.Filespec.PdfFileSpec.CreateEmbeddedFileSpec(pdfDoc2, fileBytes, null, fileNameX.Name, null, null, null);
-												pdfDoc2.AddFileAttachment(fileNameX.Name, fileinfo);
+												iText.Kernel.Pdf.Filespec.PdfFileSpec fileSpec = iText.Kernel.Pdf.Filespec.PdfFileSpec.CreateEmbeddedFileSpec(pdfDoc2, fileBytes, null, attFileInfo.Name, null, null, null);
+												pdfDoc2.AddFileAttachment(attFileInfo.Name, fileSpec);
 											}
 											pdfDoc2.Close();
 											File.Delete(pdfFileName);
@@ -2389,8 +2372,8 @@ namespace MacMBoxExport
 									try
 									{
 										if(bTab3PdfAttFlag && strAttFiles2.Length>0){
-											string pdfFileNameStrX=pdfFileName.Remove(pdfFileName.Length - 4);
-											pdfFileNameStrX += "1.pdf";
+											string mergedPdfFileName=pdfFileName.Remove(pdfFileName.Length - 4);
+											mergedPdfFileName += "1.pdf";
 											PdfDocument docprint = new PdfDocument();
 											FileStream streamprint = new FileStream(pdfFileName, FileMode.Open, FileAccess.Read);
 
@@ -2583,12 +2566,12 @@ namespace MacMBoxExport
 														int iRetFlag = 0;
 														try
 														{
-															ConverterProperties converterProperties12 = new ConverterProperties();
-															converterProperties12.SetFontProvider(new DefaultFontProvider(true, true, true));
+															ConverterProperties converterProperties = new ConverterProperties();
+															converterProperties.SetFontProvider(new DefaultFontProvider(true, true, true));
 															byte[] fileBytes = System.IO.File.ReadAllBytes(file);
-															string attStr2 = System.Text.Encoding.UTF8.GetString(fileBytes);
+															string attHtml = System.Text.Encoding.UTF8.GetString(fileBytes);
 															FileStream destinationStream = new FileStream(file + ".pdf", FileMode.CreateNew, FileAccess.Write);
-															iText.Html2pdf.HtmlConverter.ConvertToPdf(attStr2, destinationStream, converterProperties12);
+															iText.Html2pdf.HtmlConverter.ConvertToPdf(attHtml, destinationStream, converterProperties);
 															iRetFlag = 0;
 														}
 														catch (Exception e)
@@ -2610,14 +2593,14 @@ namespace MacMBoxExport
 															try
 															{
 																byte[] fileBytes = System.IO.File.ReadAllBytes(file);
-																string attStr2 = System.Text.Encoding.UTF8.GetString(fileBytes);
+																string attHtml = System.Text.Encoding.UTF8.GetString(fileBytes);
 
-																MemoryStream fileStreamX = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(attStr2));
-																System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(fileStreamX);
-																streamWriter.Write(attStr2);
+																MemoryStream htmlStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(attHtml));
+																System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(htmlStream);
+																streamWriter.Write(attHtml);
 																streamWriter.Flush();
 
-																Aspose.Words.Document word_document = new Aspose.Words.Document(fileStreamX);
+																Aspose.Words.Document word_document = new Aspose.Words.Document(htmlStream);
 																word_document.Save(file + ".pdf", Aspose.Words.SaveFormat.Pdf);
 																iRetFlag = 0;
 															}
@@ -2805,8 +2788,8 @@ namespace MacMBoxExport
 															doc_tiff.PageSettings.Margins.All = 0;
 
 															PdfTiffImage tiffImageA = new PdfTiffImage(stream_tiff);
-															int iFrame = tiffImageA.FrameCount;
-															for (int i = 0; i < iFrame; i++)
+															int iFrameCount = tiffImageA.FrameCount;
+															for (int i = 0; i < iFrameCount; i++)
 															{
 																PdfPage page3 = doc_tiff.Pages.Add();
 																PdfGraphics graphics = page3.Graphics;
@@ -2859,9 +2842,9 @@ namespace MacMBoxExport
 												{
 													Directory.Delete(pdfFileName, true);
 												}
-												if (File.Exists(pdfFileNameStrX))
+												if (File.Exists(mergedPdfFileName))
 												{
-													File.Delete(pdfFileNameStrX);
+													File.Delete(mergedPdfFileName);
 												}
 											}
 											catch (Exception e)
@@ -2872,7 +2855,7 @@ namespace MacMBoxExport
 
 											try
 											{
-												FileStream streamTmp = new FileStream(pdfFileNameStrX, FileMode.CreateNew, FileAccess.Write);
+												FileStream streamTmp = new FileStream(mergedPdfFileName, FileMode.CreateNew, FileAccess.Write);
 												docprint.Save(streamTmp);
 												docprint.Close();
 												streamTmp.Close();
@@ -2891,8 +2874,8 @@ namespace MacMBoxExport
 
 											try
 											{
-												File.Move(pdfFileNameStrX, pdfFileName);
-												File.Delete(pdfFileNameStrX);
+												File.Move(mergedPdfFileName, pdfFileName);
+												File.Delete(mergedPdfFileName);
 											}
 											catch (Exception e)
 											{
@@ -2931,7 +2914,7 @@ namespace MacMBoxExport
 										File.Delete(htmlFileName);
 									}
 
-									tempPathFlakePDFFileName=htmlFileName;
+									tempHtmlFileName=htmlFileName;
 
 									foreach (string file in Directory.EnumerateFiles(AttachFldPath, "*.*", SearchOption.TopDirectoryOnly))
 									{
@@ -2944,9 +2927,9 @@ namespace MacMBoxExport
 									string sErrMsgX = string.Format("{0} exception caught", e);
 									Log.WriteErrorLog(" "+sErrMsgX+" in VC.Thread74");
 
-									if (File.Exists(tempPathFlakePDFFileName))
+									if (File.Exists(tempHtmlFileName))
 									{
-										File.Delete(tempPathFlakePDFFileName);
+										File.Delete(tempHtmlFileName);
 									}
 								}
 							}
@@ -3113,8 +3096,7 @@ namespace MacMBoxExport
 									try
 									{
 										if(strDest.Length>250){
-											string subFileName = "";
-											subFileName=strDest.Remove(250,strDest.Length-250);
+											string subFileName=strDest.Remove(250,strDest.Length-250);
 											strDest=subFileName;
 											strDest+=".html";
 											int subFilecnt=0;
@@ -3166,16 +3148,14 @@ namespace MacMBoxExport
 
 									}
 
-									int iHtmlNameLen = htmlFileName.Length;
 									string strNetDocFileName = "";
 									try
 									{
-										strNetDocFileName = htmlFileName.Substring(0, iHtmlNameLen - 4);
+										strNetDocFileName = htmlFileName.Substring(0, htmlFileName.Length - 4);
 										strNetDocFileName += strOutExt;
 										if (strNetDocFileName.Length > 250)
 										{
-											string subDocFileName = "";
-											subDocFileName = htmlFileName.Remove(250, htmlFileName.Length - 250);
+											string subDocFileName = htmlFileName.Remove(250, htmlFileName.Length - 250);
 											strNetDocFileName = subDocFileName;
 											strNetDocFileName += "." + strOutExt;
 											int subFilecnt = 0;
@@ -3328,10 +3308,10 @@ namespace MacMBoxExport
 									{
 										if (eml.From.ToString().Length>0)
 										{
-											string tempCCx = eml.From.ToString();
-											tempCCx = tempCCx.Replace("<","");
-											tempCCx = tempCCx.Replace(">","");
-											strHtmlContentStr = strHtmlContentStr + "<b>From : " + tempCCx + "</b><br />";
+											string addrText = eml.From.ToString();
+											addrText = addrText.Replace("<","");
+											addrText = addrText.Replace(">","");
+											strHtmlContentStr = strHtmlContentStr + "<b>From : " + addrText + "</b><br />";
 										}
 									}
 									catch (Exception e)
@@ -3344,10 +3324,10 @@ namespace MacMBoxExport
 									{
 										if (eml.To.ToString().Length>0)
 										{
-											string tempCCx = eml.To.ToString();
-											tempCCx = tempCCx.Replace("<","");
-											tempCCx = tempCCx.Replace(">","");
-											strHtmlContentStr = strHtmlContentStr + "<b>To : " + tempCCx + "</b><br />";
+											string addrText = eml.To.ToString();
+											addrText = addrText.Replace("<","");
+											addrText = addrText.Replace(">","");
+											strHtmlContentStr = strHtmlContentStr + "<b>To : " + addrText + "</b><br />";
 										}
 									}
 									catch (Exception e)
@@ -3360,10 +3340,10 @@ namespace MacMBoxExport
 									{
 										if (eml.CC.Count > 0)
 										{
-											string tempCCx = eml.CC.ToString();
-											tempCCx=tempCCx.Replace("<","");
-											tempCCx=tempCCx.Replace(">","");
-											strHtmlContentStr = strHtmlContentStr + "<b>Cc : " + tempCCx + "</b><br />";
+											string addrText = eml.CC.ToString();
+											addrText=addrText.Replace("<","");
+											addrText=addrText.Replace(">","");
+											strHtmlContentStr = strHtmlContentStr + "<b>Cc : " + addrText + "</b><br />";
 										}
 									}
 									catch (Exception e)
@@ -3376,10 +3356,10 @@ namespace MacMBoxExport
 									{
 										if (eml.Bcc.Count > 0)
 										{
-											string tempCCx = eml.Bcc.ToString();
-											tempCCx = tempCCx.Replace("<","");
-											tempCCx = tempCCx.Replace(">","");
-											strHtmlContentStr = strHtmlContentStr + "<b>BCc : " + tempCCx + "</b><br />";
+											string addrText = eml.Bcc.ToString();
+											addrText = addrText.Replace("<","");
+											addrText = addrText.Replace(">","");
+											strHtmlContentStr = strHtmlContentStr + "<b>BCc : " + addrText + "</b><br />";
 										}
 									}
 									catch (Exception e)
@@ -3406,7 +3386,7 @@ namespace MacMBoxExport
 
 									if (strAttFiles.Length>0)
 									{
-										strHtmlContentStr = strHtmlContentStr + "<b>Attachment : " + strAttFiles.ToString() + "</b><br />";
+										strHtmlContentStr = strHtmlContentStr + "<b>Attachment : " + strAttFiles + "</b><br />";
 									}
 
 									strHtmlContentStr += "\r\n";
@@ -3416,24 +3396,23 @@ namespace MacMBoxExport
 
 									try
 									{
-										string subNetDocFileName = "";
-										subNetDocFileName = strNetDocFileName.Substring(0, strNetDocFileName.Length - 4);
+										string subNetDocFileName = strNetDocFileName.Substring(0, strNetDocFileName.Length - 4);
 
-										int subFINg=1;
+										int iOutNameCount=1;
 										while(File.Exists(strNetDocFileName)){
-											strNetDocFileName = subNetDocFileName + "_" + subFINg.ToString() + "." + strOutExt;
-											subFINg++;
+											strNetDocFileName = subNetDocFileName + "_" + iOutNameCount.ToString() + "." + strOutExt;
+											iOutNameCount++;
 										}
 
-										MemoryStream fileStreamX = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(strHtmlContentStr));
-										System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(fileStreamX);
+										MemoryStream htmlStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(strHtmlContentStr));
+										System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(htmlStream);
 										streamWriter.Write(strHtmlContentStr);
 										streamWriter.Flush();
 
 										Aspose.Words.HtmlLoadOptions htmlLoadOptions = new Aspose.Words.HtmlLoadOptions();
 										htmlLoadOptions.ResourceLoadingCallback = new HTMLCallBack();
 
-										Aspose.Words.Document word_document = new Aspose.Words.Document(fileStreamX, htmlLoadOptions);
+										Aspose.Words.Document word_document = new Aspose.Words.Document(htmlStream, htmlLoadOptions);
 
 										word_document.Save(
 											strNetDocFileName,
